@@ -1,0 +1,356 @@
+using System;
+using System.Net;
+using System.Linq;
+using System.Text;
+using System.Windows;
+using System.Windows.Controls;
+using System.Diagnostics;
+using System.Management;
+using System.Net.NetworkInformation;
+using General;
+using System.IO;
+using System.Threading;
+using System.Windows.Threading;
+using System.Security.Cryptography;
+
+namespace GalleLix
+{
+    /// <summary>
+    /// Interaction logic for Window_TrueColorRMA.xaml
+    /// </summary>
+    public partial class Window_TrueColorRMA : Window
+    {
+        HttpDownloadFile fileDownLoad = new HttpDownloadFile();
+        public bool bool_NeedRestart = false;
+        string targetPath = Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData) + "\\Portrait Displays\\TrueColor\\";
+        string str_Http = "http://download.vendor.example/software/nb/";
+        string DownLoad_FilePath = "";
+        string cmdFilePath_list_vol = "C:\\cmd_list_vol.txt";
+        string cmdFilePath_assign = "C:\\cmd_assign.txt";
+        string cmdFilePath_remove = "C:\\cmd_remove.txt";
+        string assignletter = "W";
+        int int_bios_rvy = -1;
+        bool IS_RMA = false;
+
+        public Window_TrueColorRMA(bool bool_ISRMA, string ProductSerialNumber)
+        {
+            IS_RMA = bool_ISRMA;
+            if ((!bool_ISRMA) && (ProductSerialNumber != ""))
+            {
+                this.WindowStyle = System.Windows.WindowStyle.None;
+                this.Top = this.Left = this.Width = this.Height = 0;
+                this.Hide();
+                Helpers.Log("Not RMA start.");
+                DownLoad_FilePath = str_Http + "BACKUP/OLDBACKUP/" + ProductSerialNumber + ".bin";
+                if (CheckToFile(DownLoad_FilePath))
+                {
+                    DownLoadFile();
+                    this.Close();
+                }
+
+                DownLoad_FilePath = str_Http + "TAIPEI/" + GetModelName() + "/" + ProductSerialNumber + ".bin";
+                if (CheckToFile(DownLoad_FilePath))
+                {
+                    DownLoadFile();
+                    this.Close();
+                }
+            }
+            else
+            {
+                InitializeComponent();
+                this.WindowStyle = System.Windows.WindowStyle.SingleBorderWindow;
+                this.Height = 200;
+                this.Width = 300;
+                SizeChange();
+                Helpers.Log("RMA input start.");
+            }
+        }
+
+        private void Button_Click(object sender, RoutedEventArgs e)
+        {
+            if ((!string.IsNullOrEmpty(this.txt_input.Text)) && (!string.IsNullOrWhiteSpace(this.txt_input.Text)))
+            {
+                bool_NeedRestart = this.txt_input.IsEnabled = this.btn_Update.IsEnabled = false;
+                DownLoad_FilePath = str_Http + "IQA/pass/" + this.txt_input.Text + ".bin";
+                if (CheckToFile(DownLoad_FilePath))
+                {
+                    DownLoadFile();
+                }
+
+                DownLoad_FilePath = str_Http + "IQA/TUNE/" + this.txt_input.Text + ".bin";
+                if (CheckToFile(DownLoad_FilePath))
+                {
+                    DownLoadFile();
+                }
+
+                if(bool_NeedRestart) { MessageBox.Show(@"Find " + this.txt_input.Text + ".bin, update finish !"); }
+                else { MessageBox.Show(@"Can not find " + this.txt_input.Text + ".bin."); }
+                this.txt_input.IsEnabled = this.btn_Update.IsEnabled = true;
+            }
+        }
+
+        private void DownLoadFile()
+        {
+            try
+            {
+                string StartUpPath = System.Windows.Forms.Application.StartupPath + "\\";
+                if (fileDownLoad.DownloadToFile(DownLoad_FilePath, StartUpPath + "native.bin"))
+                {
+                    if ((File.Exists(StartUpPath + "ValidateBin.exe")) && (File.Exists(StartUpPath + "native.bin")))
+                    {
+                        string result = "";
+                        result = CommandOutput("\""+ StartUpPath + "ValidateBin.exe\" \"" + StartUpPath + "native.bin\"");
+
+                        if (result.Contains("The file is valid."))
+                        {
+                            if (!Directory.Exists(StartUpPath + "TrueColor")) { Directory.CreateDirectory(StartUpPath + "TrueColor"); }
+                            foreach (string str in Directory.GetFiles(this.targetPath))
+                            { File.Copy(str, StartUpPath + "TrueColor\\" + str.Replace(this.targetPath, ""), true); }
+
+                            Helpers.Log("Copy native.bin file to local.");
+                            File.Copy(StartUpPath + "native.bin", this.targetPath + "native.bin", true);
+
+                            if (IS_RMA)
+                            {
+                                GerAssignletterDirectory();
+
+                                if (!File.Exists(cmdFilePath_list_vol))
+                                {
+                                    File.AppendAllText(cmdFilePath_list_vol, @"list vol", Encoding.ASCII);
+                                }
+                                int_bios_rvy = RunCommand(@"diskpart /s " + cmdFilePath_list_vol + @" | find ""BIOS_RVY""", true);
+                                if (int_bios_rvy != -1)
+                                {
+                                    Helpers.Log("Open hidden partition.");
+                                    try
+                                    {
+                                        if (!File.Exists(cmdFilePath_assign))
+                                        {
+                                            File.AppendAllText(cmdFilePath_assign, "select volume " + int_bios_rvy + "\r\n" + "assign letter=" + assignletter, Encoding.ASCII);
+                                        }
+                                        RunCommand(@"diskpart /s " + cmdFilePath_assign, false);
+
+                                        string recoveryPath = assignletter + @":\RecoveryImage\TrueColor\" + GetPnpDevices();
+
+                                        if (Directory.Exists(recoveryPath))
+                                        {
+                                            Helpers.Log("Copy native.bin file to hidden partition.");
+                                            File.Copy(StartUpPath + "native.bin", recoveryPath + "\\native.bin", true);
+                                        }
+                                        else
+                                        {
+                                            Helpers.Log("Can not find " + recoveryPath);
+                                        }
+                                    }
+                                    catch { }
+
+                                    if (!File.Exists(cmdFilePath_remove))
+                                    {
+                                        File.AppendAllText(cmdFilePath_remove, "select volume " + int_bios_rvy + "\r\n" + @"remove", Encoding.ASCII);
+                                    }
+                                    RunCommand(@"diskpart /s " + cmdFilePath_remove, false);
+
+                                    Helpers.Log("Close hidden partition.");
+                                }
+                                else
+                                {
+                                    Helpers.Log("Not find hidden partition.");
+                                }
+
+                                if (File.Exists(cmdFilePath_list_vol)) { File.Delete(cmdFilePath_list_vol); }
+                                if (File.Exists(cmdFilePath_assign)) { File.Delete(cmdFilePath_assign); }
+                                if (File.Exists(cmdFilePath_remove)) { File.Delete(cmdFilePath_remove); }
+                            }
+
+                            string DelFile = this.targetPath + "CT.dat";
+                            if (File.Exists(DelFile))
+                            {
+                                Helpers.Log("Delete CT.dat");
+                                File.Delete(DelFile);
+                            }
+
+                            DelFile = this.targetPath + "ct.dat";
+                            if (File.Exists(DelFile))
+                            {
+                                Helpers.Log("Delete ct.dat");
+                                File.Delete(DelFile);
+                            }
+
+                            bool_NeedRestart = true;
+                        }
+                        else
+                        {
+                            Helpers.Log("native.bin fail, error result is :" + result);
+                        }
+                    }
+                    else
+                    { Helpers.Log("No found ValidateBin.exe."); }
+
+                    File.Delete(StartUpPath + "native.bin");
+                }
+                else
+                {
+                    Helpers.Log("Download native.bin fail...");
+                }
+            }
+            catch (Exception ex)
+            {
+                bool_NeedRestart = false; 
+                Helpers.Log("[ERROR] " + ex.ToString());
+            }
+        }
+
+        private bool CheckToFile(string HttpfilePath)
+        {
+            WebRequest webRequest = WebRequest.Create(new Uri(HttpfilePath));
+            webRequest.Timeout = 15000;
+            try
+            {
+                webRequest.GetResponse().Close();
+                return true;
+            }
+            catch (Exception)
+            { return false; }
+        }
+
+        private void SizeChange()
+        {
+            double RealWidth = System.Windows.Forms.Screen.PrimaryScreen.Bounds.Width;
+            double RealHeight = System.Windows.Forms.Screen.PrimaryScreen.Bounds.Height;
+            double WindowsWidth = System.Windows.SystemParameters.PrimaryScreenWidth;
+            double WindowsHeight = System.Windows.SystemParameters.PrimaryScreenHeight;
+
+            double a = RealWidth / WindowsWidth;
+            double b = RealHeight / WindowsHeight;
+
+            this.Width = (300.0 * (RealWidth / 1920.0)) / a;
+            this.Height = (200.0 * (RealHeight / 1080.0)) / b;
+        }
+
+        private string GetModelName()
+        {
+            string name = "";
+            try
+            {
+                ManagementObject mo;
+                ManagementObjectSearcher searcher = new ManagementObjectSearcher("root\\CIMV2", "SELECT * FROM Win32_BIOS");
+                foreach (var mbo in searcher.Get())
+                {
+                    mo = (ManagementObject)mbo;
+                    name = Convert.ToString(mo["Caption"]);
+                }
+                name = name.Substring(1, 4);
+            }
+            catch{ }
+
+            return name;
+        }
+
+        private string CommandOutput(string commandText)
+        {
+            Process proc = new Process();
+            proc.StartInfo.FileName = "cmd.exe";
+            proc.StartInfo.UseShellExecute = false;
+            proc.StartInfo.RedirectStandardInput = true;
+            proc.StartInfo.RedirectStandardOutput = true;
+            proc.StartInfo.RedirectStandardError = true;
+            proc.StartInfo.CreateNoWindow = true;
+
+            string strOutput = null;
+            try
+            {
+                proc.Start();
+                proc.StandardInput.WriteLine(commandText);
+                proc.StandardInput.WriteLine("exit");
+                strOutput = proc.StandardOutput.ReadToEnd();
+
+                proc.WaitForExit();
+                proc.Close();
+            }
+            catch (Exception e)
+            {
+                strOutput = e.Message;
+            }
+
+            return strOutput;
+        }
+
+        private int RunCommand(string commandText, bool GetResult)
+        {
+            Process proc = new Process();
+            proc.StartInfo.FileName = "cmd.exe";
+            proc.StartInfo.UseShellExecute = false;
+            proc.StartInfo.RedirectStandardInput = true;
+            proc.StartInfo.RedirectStandardOutput = true;
+            proc.StartInfo.RedirectStandardError = true;
+            proc.StartInfo.CreateNoWindow = true;
+
+            int int_BIOS_RVY = -1;
+            proc.Start();
+            proc.StandardInput.WriteLine(commandText);
+            proc.StandardInput.WriteLine("exit");
+            if (GetResult)
+            {
+                using (StreamReader sr = proc.StandardOutput)
+                {
+                    string[] arry = sr.ReadToEnd().Split(new string[] { "\r\n" }, System.StringSplitOptions.RemoveEmptyEntries);
+                    foreach (string str in arry)
+                    {
+                        if ((str.IndexOf("BIOS_RVY") > 0) && (str.IndexOf(@"""BIOS_RVY""") < 0))
+                        {
+                            for (int i = 0; i < str.Length; i++)
+                            {
+                                try
+                                {
+                                    int_BIOS_RVY = int.Parse(str[i].ToString());
+                                    break;
+                                }
+                                catch { }
+                            }
+                            break;
+                        }
+                    }
+                    sr.Close();
+                }
+            }
+            
+            proc.WaitForExit();
+            proc.Close();
+
+            return int_BIOS_RVY;
+        }
+
+        private void GerAssignletterDirectory()
+        {
+            if (Directory.Exists(assignletter + ":\\"))
+            {
+                assignletter = Convert.ToChar(Convert.ToChar(assignletter) + 1).ToString();
+                GerAssignletterDirectory();
+            }            
+        }
+
+        private string GetPnpDevices()
+        {
+            ManagementObjectCollection drivers;
+
+            string Hardware_ID = "";
+
+            using (ManagementObjectSearcher Driver = new ManagementObjectSearcher("Select * From Win32_PnPSignedDriver"))
+            {
+                drivers = Driver.Get();
+            }
+
+            foreach (var dr in drivers)
+            {
+                if (((string)dr.GetPropertyValue("DeviceClass")) == "MONITOR")
+                {
+                    Hardware_ID = dr.GetPropertyValue("HardWareID").ToString().Replace(@"MONITOR\", "");
+                    break;
+                }
+            }
+            drivers.Dispose();
+
+            return Hardware_ID;
+        }
+    }
+}

@@ -1,0 +1,13 @@
+using System;
+
+namespace GalleLix
+{
+    public static class uiElementExtension
+    {
+        public static void Refresh(this System.Windows.UIElement uiElement)
+        {
+            uiElement.Dispatcher.Invoke(System.Windows.Threading.DispatcherPriority.Loaded, NoDoDelegate);
+        }
+        private static Action NoDoDelegate = () => { };
+    }
+}
