@@ -1,0 +1,35 @@
+using System.Linq;
+using General;
+using Xunit;
+
+namespace General.Tests
+{
+    public class DataSetTests
+    {
+        [Fact]
+        public void CheckForDriverAndAppUpdates_ReplacesOneCategorysItems()
+        {
+            // Without WMI the machine's facts are empty, not an error.
+            var dataSet = new DataSet();
+            Assert.Equal("", dataSet.MarketingName);
+            Assert.Equal(0, dataSet.IntelProcessorGeneration);
+
+            dataSet.CheckForDriverAndAppUpdates("[{\"Name\":\"Old tool\",\"DisplayVersion\":\"1.0\"}]", Driver.DriverCategory.Utility);
+            dataSet.CheckForDriverAndAppUpdates("[{\"Name\":\"Stale\",\"DisplayVersion\":\"0.1\"}]", Driver.DriverCategory.Driver);
+            dataSet.CheckForDriverAndAppUpdates(
+                "[{\"Name\":\"Audio\",\"DisplayVersion\":\"6.0.1\",\"SizeInt\":12,\"Crc\":\"CBF43926\",\"Guid\":\"{A}\"}," +
+                "{\"Name\":\"LAN\",\"DisplayVersion\":\"2.3\"}]", Driver.DriverCategory.Driver);
+
+            var drivers = dataSet.DrvLst_NeedToBeUpdated.Where(d => d.Category == "Driver").ToList();
+            Assert.Equal(new[] { "Audio", "LAN" }, drivers.Select(d => d.Name));
+            Assert.Equal(12, drivers[0].SizeInt);
+            Assert.Equal("CBF43926", drivers[0].Crc);
+            Assert.True(drivers[0].IsFirstItemInGroup);
+            Assert.False(drivers[1].IsFirstItemInGroup);
+            Assert.All(drivers, d => Assert.Equal("Not installed", d.InstalledVersion));
+            Assert.All(drivers, d => Assert.True(d.ServerHasNewerVersion && d.IsShowingDownloadButton));
+            Assert.Equal("Old tool", dataSet.DrvLst_NeedToBeUpdated.Single(d => d.Category == "Utility").Name);
+            Assert.False(dataSet.IsSuccessfullyInstalled(drivers[0]));
+        }
+    }
+}
