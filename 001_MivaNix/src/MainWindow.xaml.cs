@@ -1342,8 +1342,8 @@ namespace MivaNix
                     }
                     else if (Siparam.ToLower().Contains(".pelravel"))
                     {
-                        execFilename = Siparam.Substring(0, Siparam.IgnoreCaseIndexOf(".pelravel") + 4);
-                        Siparam = Siparam.Substring(Siparam.IgnoreCaseIndexOf(".pelravel") + 4);
+                        execFilename = Siparam.Substring(0, Siparam.IgnoreCaseIndexOf(".pelravel") + ".pelravel".Length);
+                        Siparam = Siparam.Substring(Siparam.IgnoreCaseIndexOf(".pelravel") + ".pelravel".Length);
                     }
                 }
 
