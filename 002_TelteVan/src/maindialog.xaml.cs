@@ -141,7 +141,7 @@ namespace TelteVan
         }
 
         void Download() {
-            bool_DownloadFileFaild = fileDownLoad.DownloadToFile(AllFilePath.Http + UPGRADE_FILE.Name, AllFilePath.TempFolderPath(str_ApName) + "\\" + UPGRADE_FILE.Name);
+            bool_DownloadFileFaild = !fileDownLoad.DownloadToFile(AllFilePath.Http + UPGRADE_FILE.Name, AllFilePath.TempFolderPath(str_ApName) + "\\" + UPGRADE_FILE.Name);
         }
 
 		private void loadCurrentXMLFile(string currentXml) {
