@@ -616,6 +616,7 @@ namespace Notice
                             if (modelDateTime <= lastUpdate) break;
                             if ((modelDateTime.Year != DateTime.Now.Year)) break;
                             UC_NewsItem newsItem = new UC_NewsItem();
+                            newsItem.txt_News_title.MouseLeftButtonUp += txt_MouseLeftButtonUp;
                             newsItem.img = newsitem.Value<string>("img");
                             newsItem.uri = newsitem.Value<string>("url");
                             newsItem.title = ReplaceErrorString(newsitem.Value<string>("title"));
