@@ -527,10 +527,10 @@ namespace CalraNex
 
                 mDataSet.HotfixLst_NeedToBeUpdated[m_iInstallCompleteCounter].IsDownloadCompleted = true;
                 MessageBoxWindow msgbox = new MessageBoxWindow() { Top = this.Top, Left = this.Left };
-                msgbox.ShowMessageBox("", Application.Current.Resources.MergedDictionaries[0]["Hotfix_RestartComputer"].ToString(), GalleLix.MainWindow.MessageType.YesNo, true);
+                msgbox.ShowMessageBox("", Application.Current.Resources.MergedDictionaries[0]["Hotfix_RestartComputer"].ToString(), GalleLix.MainWindow.MessageType.OkAndLater, true);
                 msgbox.ShowDialog();
 
-                if (msgbox.messageType == GalleLix.MainWindow.MessageReturnType.Yes)
+                if (msgbox.messageType == GalleLix.MainWindow.MessageReturnType.Ok)
                 {
                     Helpers.Log("Rebooting");
                     Process.Start(new ProcessStartInfo()
