@@ -341,6 +341,10 @@ namespace SytaRa
         {
             this.IsVisibleChanged -= UC_ProductRegister_IsVisibleChanged;
 
+            GetBarcode();
+            GetMarketingName();
+            Properties.Settings.Default.barcode = barcode;
+            Properties.Settings.Default.marketing_name = str_MarketingName;
             txt_product_register_product_name.Text = Properties.Settings.Default.marketing_name;
             txt_product_register_auto_fill_product_name.Text = Properties.Settings.Default.marketing_name;
             txt_product_register_serial_number.Text = Properties.Settings.Default.barcode;
