@@ -1,3 +1,5 @@
+using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using General;
 using Xunit;
@@ -30,6 +32,33 @@ namespace General.Tests
             Assert.All(drivers, d => Assert.True(d.ServerHasNewerVersion && d.IsShowingDownloadButton));
             Assert.Equal("Old tool", dataSet.DrvLst_NeedToBeUpdated.Single(d => d.Category == "Utility").Name);
             Assert.False(dataSet.IsSuccessfullyInstalled(drivers[0]));
+        }
+
+        [Fact]
+        public void HotfixFile_RoundTrips_AndABadFileReadsAsEmpty()
+        {
+            string path = Path.Combine(Constants.__FOLDER_PATH_TO_APPLICATION_SETTINGS__, Constants.__FN_DAT_HOTFIX_NEW_LIST__);
+            var dataSet = new DataSet();
+            try
+            {
+                dataSet.SaveNewHotfixToFile(new List<Driver>
+                {
+                    new Driver { Name = "KB1", DisplayVersion = "KB1", reboot = "true", SizeInt = 3, CurrentStatus = Driver.ProcessStatus.Downloaded }
+                });
+                dataSet.LoadNewHotfixFromFile();
+                Driver hotfix = Assert.Single(dataSet.HotfixLst_NeedToBeUpdated);
+                Assert.Equal("true", hotfix.reboot);
+                Assert.Equal(3, hotfix.SizeInt);
+                Assert.Equal(Driver.ProcessStatus.Downloaded, hotfix.CurrentStatus);
+
+                File.WriteAllText(path, "not json");
+                dataSet.LoadNewHotfixFromFile();
+                Assert.Empty(dataSet.HotfixLst_NeedToBeUpdated);
+            }
+            finally
+            {
+                File.Delete(path);
+            }
         }
     }
 }

@@ -30,6 +30,15 @@ namespace General.Tests
         }
 
         [Fact]
+        public void TempFolders_AreEmptyWhenTheDiskLacksRoom()
+        {
+            Assert.Equal("", FileProcess.CreateTempFolder(new Driver { Name = "Huge", SizeInt = int.MaxValue }, root));
+            Assert.False(Directory.Exists(Path.Combine(root, "Huge")));
+            Assert.Equal("", SysInfo.GetTempFolderPath(int.MaxValue));
+            Assert.Equal(Path.Combine(Path.GetTempPath(), "PELRAVEL"), SysInfo.GetTempFolderPath(1));
+        }
+
+        [Fact]
         public void Unzip_UnpacksIntoTheDriversFolder_AndDeleteFolderKeepsTheRoot()
         {
             var driver = new Driver { Name = "Audio", File = "audio.zip" };
