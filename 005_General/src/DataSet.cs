@@ -169,32 +169,35 @@ namespace General
         {
             try
             {
-                foreach (string keyPath in UninstallKeys)
+                return (string.IsNullOrEmpty(driver.Guid) ? null : FindDisplayVersion((subKeyName, app) => string.Equals(subKeyName, driver.Guid, StringComparison.OrdinalIgnoreCase)))
+                       ?? FindDisplayVersion((subKeyName, app) => string.Equals(Convert.ToString(app.GetValue("DisplayName")), driver.Name, StringComparison.OrdinalIgnoreCase))
+                       ?? NotInstalled;
+            }
+            catch (Exception)
+            {
+                return NotInstalled;
+            }
+        }
+
+        private static string FindDisplayVersion(Func<string, RegistryKey, bool> isDriversKey)
+        {
+            foreach (string keyPath in UninstallKeys)
+            {
+                using (RegistryKey uninstall = Registry.LocalMachine.OpenSubKey(keyPath))
                 {
-                    using (RegistryKey uninstall = Registry.LocalMachine.OpenSubKey(keyPath))
+                    if (uninstall == null)
+                        continue;
+                    foreach (string subKeyName in uninstall.GetSubKeyNames())
                     {
-                        if (uninstall == null)
-                            continue;
-                        foreach (string subKeyName in uninstall.GetSubKeyNames())
+                        using (RegistryKey app = uninstall.OpenSubKey(subKeyName))
                         {
-                            using (RegistryKey app = uninstall.OpenSubKey(subKeyName))
-                            {
-                                if (app == null)
-                                    continue;
-                                bool found = string.IsNullOrEmpty(driver.Guid)
-                                    ? string.Equals(Convert.ToString(app.GetValue("DisplayName")), driver.Name, StringComparison.OrdinalIgnoreCase)
-                                    : string.Equals(subKeyName, driver.Guid, StringComparison.OrdinalIgnoreCase);
-                                if (found && app.GetValue("DisplayVersion") != null)
-                                    return app.GetValue("DisplayVersion").ToString();
-                            }
+                            if (app != null && isDriversKey(subKeyName, app) && app.GetValue("DisplayVersion") != null)
+                                return app.GetValue("DisplayVersion").ToString();
                         }
                     }
                 }
             }
-            catch (Exception)
-            {
-            }
-            return NotInstalled;
+            return null;
         }
 
         #endregion
