@@ -39,17 +39,24 @@ namespace General
         /// </summary>
         public static string CreateTempFolder(Driver driver, string root)
         {
+            return CreateFolderWithRoom(CombinePath(root, driver.Name), driver.SizeInt);
+        }
+
+        /// <summary>
+        /// Makes the folder; "" when it cannot be made or its disk lacks sizeMB.
+        /// </summary>
+        internal static string CreateFolderWithRoom(string folder, int sizeMB)
+        {
             try
             {
-                string folder = CombinePath(root, driver.Name);
-                if (new DriveInfo(Path.GetPathRoot(Path.GetFullPath(folder))).AvailableFreeSpace < (long)driver.SizeInt * 1024 * 1024)
+                if (new DriveInfo(Path.GetPathRoot(Path.GetFullPath(folder))).AvailableFreeSpace < (long)sizeMB * 1024 * 1024)
                     return "";
                 Directory.CreateDirectory(folder);
                 return folder;
             }
             catch (Exception ex)
             {
-                Helpers.Log("[ERROR]: Failed to create temp folder. " + ex.Message);
+                Helpers.Log("[ERROR]: Failed to create folder. " + ex.Message);
                 return "";
             }
         }

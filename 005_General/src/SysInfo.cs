@@ -1,4 +1,3 @@
-using System;
 using System.IO;
 
 namespace General
@@ -10,19 +9,7 @@ namespace General
         /// </summary>
         public static string GetTempFolderPath(int sizeMB)
         {
-            try
-            {
-                string folder = Path.Combine(Path.GetTempPath(), Constants.__FOLDER_NAME_COMPANY__);
-                if (new DriveInfo(Path.GetPathRoot(folder)).AvailableFreeSpace < (long)sizeMB * 1024 * 1024)
-                    return "";
-                Directory.CreateDirectory(folder);
-                return folder;
-            }
-            catch (Exception ex)
-            {
-                Helpers.Log("[ERROR]: Failed to get temp folder. " + ex.Message);
-                return "";
-            }
+            return FileProcess.CreateFolderWithRoom(Path.Combine(Path.GetTempPath(), Constants.__FOLDER_NAME_COMPANY__), sizeMB);
         }
     }
 }
