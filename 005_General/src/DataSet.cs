@@ -17,7 +17,7 @@ namespace General
     /// </summary>
     public class DataSet : INotifyPropertyChanged
     {
-        public const string NotInstalled = "Not installed";
+        private const string NotInstalled = "Not installed";
 
         private static readonly string[] UninstallKeys =
         {
