@@ -1390,7 +1390,7 @@ namespace MivaNix
 
                 if (isFileExists && IsPathInsideFolder(Path.Combine(execWorkingDirectory, execFilename), CurrDrv.TempFolderPath))
                 {
-                    StartInstallThread(CurrDrv, execWorkingDirectory, execFilename);
+                    StartInstallThread(CurrDrv, execWorkingDirectory, execFilename, Siparam);
                 }
                 else
                 {
@@ -1401,7 +1401,7 @@ namespace MivaNix
             }
         }
 
-        private void StartInstallThread(Driver CurrDrv, string execWorkingDirectory, string execFilename)
+        private void StartInstallThread(Driver CurrDrv, string execWorkingDirectory, string execFilename, string execArgu)
         {
             new Thread(delegate ()
             {
@@ -1452,6 +1452,7 @@ namespace MivaNix
                     m_InstallProcess.StartInfo.FileName = Path.Combine(execWorkingDirectory, execFilename);
                     m_InstallProcess.StartInfo.UseShellExecute = true;
                     m_InstallProcess.StartInfo.RedirectStandardOutput = false;
+                    m_InstallProcess.StartInfo.Arguments = execArgu;
                     m_InstallProcess.EnableRaisingEvents = true;
                     m_InstallProcess.Exited += new EventHandler(InstallProcess_Exited);
                     m_InstallProcess.Start();

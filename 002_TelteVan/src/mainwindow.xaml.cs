@@ -283,6 +283,8 @@ namespace TelteVan
                             MainDialog DIALOG = new MainDialog();
                             DIALOG.str_ApName = str_ApName;
                             DIALOG.ShowDialog();
+                            if (DIALOG.return_value)
+                                System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo("shutdown.exe", "-r -f -t 0") { CreateNoWindow = true });
 
                         }
                     }

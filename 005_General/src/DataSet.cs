@@ -98,15 +98,15 @@ namespace General
         }
 
         /// <summary>
-        /// From an Intel Core processor name: i7-7700HQ gives 7, i7-10750H gives 10; 0 when none.
+        /// From an Intel Core processor name: i7-7700HQ gives 7, i7-10750H and i7-1065G7 give 10; 0 when none.
         /// </summary>
-        private static int GetIntelProcessorGeneration(string processorName)
+        internal static int GetIntelProcessorGeneration(string processorName)
         {
             Match match = Regex.Match(processorName ?? "", @"\bi[3579]-(\d{4,5})");
             if (!match.Success)
                 return 0;
             string model = match.Groups[1].Value;
-            return int.Parse(model.Substring(0, model.Length - 3));
+            return int.Parse(model.Substring(0, model.Length == 5 || model[0] == '1' ? 2 : 1));
         }
 
         #endregion

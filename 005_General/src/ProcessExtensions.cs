@@ -13,7 +13,16 @@ namespace General
         public static List<Process> GetChildProcesses(this Process process)
         {
             var children = new List<Process>();
-            using (var searcher = new ManagementObjectSearcher("SELECT ProcessId FROM Win32_Process WHERE ParentProcessId=" + process.Id))
+            int id;
+            try
+            {
+                id = process.Id;
+            }
+            catch (InvalidOperationException)
+            {
+                return children; // never started: no children
+            }
+            using (var searcher = new ManagementObjectSearcher("SELECT ProcessId FROM Win32_Process WHERE ParentProcessId=" + id))
             {
                 foreach (ManagementObject obj in searcher.Get())
                 {

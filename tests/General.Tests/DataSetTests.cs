@@ -34,6 +34,16 @@ namespace General.Tests
             Assert.False(dataSet.IsSuccessfullyInstalled(drivers[0]));
         }
 
+        [Theory]
+        [InlineData("Intel(R) Core(TM) i7-7700HQ CPU @ 2.80GHz", 7)]
+        [InlineData("Intel(R) Core(TM) i7-10750H CPU @ 2.60GHz", 10)]
+        [InlineData("11th Gen Intel(R) Core(TM) i7-1165G7 @ 2.80GHz", 11)]
+        [InlineData("AMD Ryzen 7 5800H with Radeon Graphics", 0)]
+        public void IntelProcessorGeneration_ReadsTheModelNumber(string processorName, int generation)
+        {
+            Assert.Equal(generation, DataSet.GetIntelProcessorGeneration(processorName));
+        }
+
         [Fact]
         public void HotfixFile_RoundTrips_AndABadFileReadsAsEmpty()
         {

@@ -8,6 +8,7 @@ namespace TelteVan.Class
     {
         private long received;
         private long total;
+        private volatile bool saved;
 
         /// <summary>
         /// Saves the file at url to path; true when it was saved.
@@ -33,6 +34,7 @@ namespace TelteVan.Class
                         }
                     }
                 }
+                saved = true;
                 return true;
             }
             catch (Exception)
@@ -42,11 +44,14 @@ namespace TelteVan.Class
         }
 
         /// <summary>
-        /// Received bytes over total bytes; NaN before the size is known.
+        /// Received bytes over total bytes, at most 0.99 until the file is saved and closed, then 1;
+        /// NaN before the size is known.
         /// </summary>
         public double GetProgress()
         {
-            return total > 0 ? (double)received / total : double.NaN;
+            if (saved)
+                return 1;
+            return total > 0 ? Math.Min((double)received / total, 0.99) : double.NaN;
         }
     }
 }
