@@ -290,6 +290,7 @@ namespace Notice
                 }
 
                 //set check period
+                new General.ConfigSettings(); // a new profile gets the Notice key with its defaults
                 int period = 65535;
 
                 if (Environment.Is64BitOperatingSystem)
