@@ -116,7 +116,11 @@ namespace TelteVan
                     bw_Silent.RunWorkerCompleted += new RunWorkerCompletedEventHandler(bw_Silent_RunWorkerCompleted);
                     bw_Silent.RunWorkerAsync();
                 }
+                else
+                    this.Close();
             }
+            else
+                this.Close();
 
         }
 
@@ -126,6 +130,7 @@ namespace TelteVan
                 cfunction.ExecuteShellCommand1(AllFilePath.TempFolderPath(str_ApName) + "\\setup.exe", "/s");
             }
             catch {
+                e.Cancel = true;
             }
         }
         //Silent Background ProgressChanged
@@ -134,6 +139,10 @@ namespace TelteVan
         }
         //Silent Background RunWorkerCompleted
         void bw_Silent_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e) {
+            if (e.Cancelled) {
+                this.Close();
+                return;
+            }
             this.txt_content_load.Visibility = this.txt_content_load_progress.Visibility = this.rect_progress_background.Visibility = this.rect_progress.Visibility = System.Windows.Visibility.Collapsed;
             this.txt_title.Text = str_updateFinfsh;
             this.img_update.Source = (ImageSource)cfunction.GetImageSource("TelteVan", "images/export", "cmdcnt_pop_ic_update.png");
@@ -149,7 +158,7 @@ namespace TelteVan
             if (userLanguage.Contains("zh")) {
                 this.txt_content_update.TextAlignment = this.txt_content_restart.TextAlignment = System.Windows.TextAlignment.Center;
                 if (userLanguage.Contains("hans") || userLanguage.Contains("cn") || userLanguage.Contains("chs") || userLanguage.Contains("sg"))
-                    AllFilePath.Http = "http://download-cn.example/uti_exe/";
+                    AllFilePath.Http = "https://download-cn.example/uti_exe/";
             }
 
             XmlDocument xdoc = new XmlDocument();

@@ -28,6 +28,7 @@ namespace TelteVan
         string str_ApName = "Help Desk";//Important! Can't Modify
         string str_CallTrueColor = "True Color";
         string filenameInServer = "PELRAVELHelpDesk_update_";
+        Mutex m_AppActivityMutex;
 
         public MainWindow() {
             string[] strArgs = Environment.GetCommandLineArgs();
@@ -55,7 +56,7 @@ namespace TelteVan
 
             //防止重複啟動MSI Help Desk Updater.exe
             bool mutexOpen = false;
-            Mutex m_AppActivityMutex = new Mutex(true, @"Local\" + str_ApName + "_Updater", out mutexOpen);
+            m_AppActivityMutex = new Mutex(true, @"Local\" + str_ApName + "_Updater", out mutexOpen);
             if (mutexOpen == false) {
                 System.Environment.Exit(0);
             }
@@ -170,16 +171,16 @@ namespace TelteVan
                                     tmp = linestring.Split('=')[0].Trim();
                                     switch (tmp) {
                                         case "Name":
-                                            UPGRADE_FILE.Name = linestring.Split('=')[1].Trim();
+                                            UPGRADE_FILE.Name = linestring.Split(new[] { '=' }, 2)[1].Trim();
                                             continue;
                                         case "Version":
-                                            UPGRADE_FILE.Version = linestring.Split('=')[1].Trim();
+                                            UPGRADE_FILE.Version = linestring.Split(new[] { '=' }, 2)[1].Trim();
                                             continue;
                                         case "Level":
-                                            UPGRADE_FILE.Level = linestring.Split('=')[1].Trim();
+                                            UPGRADE_FILE.Level = linestring.Split(new[] { '=' }, 2)[1].Trim();
                                             continue;
                                         case "Model":
-                                            UPGRADE_FILE.Model = linestring.Split('=')[1].Trim();
+                                            UPGRADE_FILE.Model = linestring.Split(new[] { '=' }, 2)[1].Trim();
                                             continue;
                                         default:
                                             continue;
@@ -189,16 +190,16 @@ namespace TelteVan
                                     tmp = linestring.Split('=')[0].Trim();
                                     switch (tmp) {
                                         case "Content":
-                                                MESSAGE.Content = linestring.Split('=')[1].Trim();
+                                                MESSAGE.Content = linestring.Split(new[] { '=' }, 2)[1].Trim();
                                             continue;
                                         case "Version":
-                                            MESSAGE.Version = linestring.Split('=')[1].Trim();
+                                            MESSAGE.Version = linestring.Split(new[] { '=' }, 2)[1].Trim();
                                             continue;
 										case "Repeat":
-												MESSAGE.Repeat = linestring.Split('=')[1].Trim();
+												MESSAGE.Repeat = linestring.Split(new[] { '=' }, 2)[1].Trim();
 											continue;
                                         case "Model":
-                                            MESSAGE.Model = linestring.Split('=')[1].Trim();
+                                            MESSAGE.Model = linestring.Split(new[] { '=' }, 2)[1].Trim();
                                             continue;
                                         default:
                                             continue;
@@ -208,16 +209,16 @@ namespace TelteVan
                                     tmp = linestring.Split('=')[0].Trim();
                                     switch (tmp) {
                                         case "Download":
-                                            Hotfix.Download = linestring.Split('=')[1].Trim();
+                                            Hotfix.Download = linestring.Split(new[] { '=' }, 2)[1].Trim();
                                             continue;
                                         case "Version":
-                                            Hotfix.Version = linestring.Split('=')[1].Trim();
+                                            Hotfix.Version = linestring.Split(new[] { '=' }, 2)[1].Trim();
                                             continue;
                                         case "Filename":
-                                            Hotfix.Filename = linestring.Split('=')[1].Trim();
+                                            Hotfix.Filename = linestring.Split(new[] { '=' }, 2)[1].Trim();
                                             continue;
                                         case "Model":
-                                            Hotfix.Model = linestring.Split('=')[1].Trim();
+                                            Hotfix.Model = linestring.Split(new[] { '=' }, 2)[1].Trim();
                                             continue;
                                         default:
                                             continue;
@@ -227,13 +228,13 @@ namespace TelteVan
                                     tmp = linestring.Split('=')[0].Trim();
                                     switch (tmp) {
                                         case "Address":
-                                            HTTP.Address = linestring.Split('=')[1].Trim();
+                                            HTTP.Address = linestring.Split(new[] { '=' }, 2)[1].Trim();
                                             continue;
                                         case "Version":
-                                            HTTP.Version = linestring.Split('=')[1].Trim();
+                                            HTTP.Version = linestring.Split(new[] { '=' }, 2)[1].Trim();
                                             continue;
                                         case "Model":
-                                            HTTP.Model = linestring.Split('=')[1].Trim();
+                                            HTTP.Model = linestring.Split(new[] { '=' }, 2)[1].Trim();
                                             continue;
                                         default:
                                             continue;
@@ -275,6 +276,8 @@ namespace TelteVan
                             if (Convert.ToInt32(strNew[i]) > Convert.ToInt32(strCur[i])) {
                                 bNew = true;
                                 break;
+                            } else if (Convert.ToInt32(strNew[i]) < Convert.ToInt32(strCur[i])) {
+                                break;
                             }
                         }
 
@@ -311,7 +314,7 @@ namespace TelteVan
                 string userMessage = "PELRAVEL True Color optimizer finish!";
                 switch (userLanguage.Split('-')[0]) {
                     case "zh":
-                        userLanguage = userLanguage.Split('-')[1];
+                        userLanguage = userLanguage.Contains("-") ? userLanguage.Split('-')[1] : "";
                         if (userLanguage == "TW" || userLanguage == "Hant" || userLanguage == "HK" || userLanguage == "MO" || userLanguage == "CHT") {
                             userMessage = "PELRAVEL True Color 已完成色彩優化";
                         } else {

@@ -505,7 +505,7 @@ namespace Notice
         /// </summary>
         private string GetResult(bool type, bool FAQ_common = false)
         {
-            Uri requestUri = new Uri("http://app.vendor.example/App/liveupdate");
+            Uri requestUri = new Uri("https://app.vendor.example/App/liveupdate");
             HttpClientHandler httpClientHandler = new HttpClientHandler();
             // The request goes straight to the server and skips any system proxy.
             httpClientHandler.UseProxy = false;

@@ -68,7 +68,7 @@ namespace General
                     {
                         if (!keyName.GetSubKeyNames().Contains(subkeyname))
                         {
-                            keyName.CreateSubKey(subkeyname);
+                            keyName.CreateSubKey(subkeyname).Dispose();
                             return keyName.OpenSubKey(subkeyname);
                         }
                         return keyName.OpenSubKey(subkeyname);

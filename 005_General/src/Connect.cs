@@ -13,7 +13,7 @@ namespace General
 {
     public class Connect
     {
-        private static string URL_LIVEUPDATE = "http://app.update-host.example/App/liveupdate";
+        private static string URL_LIVEUPDATE = "https://app.update-host.example/App/liveupdate";
 
         public Connect()
         {
@@ -83,7 +83,9 @@ namespace General
                  new MediaTypeWithQualityHeaderValue("multipart/form-data")
                  );
 
-            return PostToHttpClient(postData, ref httpClient);
+            string reply = PostToHttpClient(postData, ref httpClient);
+            httpClient.Dispose();
+            return reply;
 
         }
 
@@ -98,8 +100,9 @@ namespace General
 
                     try
                     {
-                        var httpClient = new HttpClient(new HttpClientHandler() { UseProxy = false });
-                        httpClient.GetStreamAsync(driver.Link).Result.CopyTo(fileStream);
+                        using (var httpClient = new HttpClient(new HttpClientHandler() { UseProxy = false }))
+                        using (Stream responseStream = httpClient.GetStreamAsync(driver.Link).Result)
+                            responseStream.CopyTo(fileStream);
 
                         fileStream.Flush();
                         fileStream.Close();
@@ -219,7 +222,7 @@ namespace General
                     //Setting the Leap Indicator, Version Number and Mode values
                     ntpData[0] = 0x1B; //LI = 0 (no warning), VN = 3 (IPv4 only), Mode = 3 (Client Mode)
 
-                    var segments = Dns.GetHostEntry(server).AddressList[0];
+                    var segments = Array.Find(Dns.GetHostEntry(server).AddressList, address => address.AddressFamily == AddressFamily.InterNetwork);
                     var endPoint = new IPEndPoint(segments, 123);
 
                     using (var socket = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp))

@@ -157,7 +157,7 @@ namespace General
             int pos = Position;
             while (!EndOfText)
             {
-                if (Char.IsWhiteSpace(Peek()) || Peek() == '>')
+                if (Char.IsWhiteSpace(Peek()) || Peek() == '>' || Peek() == '/')
                     break;
 
                 MoveAhead();

@@ -31,14 +31,13 @@ namespace General
                     rtnResourceName = "Resource_" + Culture[0];
                     break;
                 case "zh":
-                    // Culture[1] must exist here; a bare "zh" culture name would make this index
-                    // fail.
-                    if ((Culture[1] == "TW")
+                    // A bare "zh" culture name has no Culture[1] and keeps zh-CN.
+                    if ((Culture.Length > 1) && ((Culture[1] == "TW")
                         || (Culture[1] == "Hant")
                          || (Culture[1] == "HK")
                          || (Culture[1] == "MO")
                          || (Culture[1] == "CHT")
-                        )
+                        ))
                         rtnResourceName = "Resource_zh-TW";
                     else
                         rtnResourceName = "Resource_zh-CN";

@@ -264,12 +264,14 @@ namespace GalleLix
                                 General.Helpers.Log("[ERROR]: Failed to download. " + we.Message);
                                 General.Helpers.ShowDebug(we.Message);
                                 IsDownloading = false;
+                                EndThisInstance();
                             }
                             catch (Exception ex)
                             {
                                 General.Helpers.Log("[ERROR]: Failed to download. " + ex.Message);
                                 General.Helpers.ShowDebug(ex.Message);
                                 IsDownloading = false;
+                                EndThisInstance();
                             }
                         }
                         #endregion // [DOWNLOAD PROCESS]
@@ -289,6 +291,7 @@ namespace GalleLix
             {
                 General.Helpers.Log("User canceled downloading progress.");
                 m_pelravelLiveUpdate.CurrentStatus = General.Driver.ProcessStatus.StatusReady;
+                EndThisInstance();
             }
             else if (e.Error != null)
             {
@@ -296,6 +299,7 @@ namespace GalleLix
                 General.Helpers.ShowDebug(e.Error.Message.Replace("updates.example", "update server"));
 
                 m_pelravelLiveUpdate.CurrentStatus = General.Driver.ProcessStatus.StatusDownloadError;
+                EndThisInstance();
             }
             else
             {

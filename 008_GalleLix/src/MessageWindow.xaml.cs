@@ -25,6 +25,7 @@ namespace GalleLix
             this.btn_Later.Click += btn_Later_Click;
             this.btn_OK.Click += btnOnly_OK_Click;
             Microsoft.Win32.SystemEvents.UserPreferenceChanged += SystemEvents_UserPreferenceChanged;
+            this.Closed += (sender, e) => Microsoft.Win32.SystemEvents.UserPreferenceChanged -= SystemEvents_UserPreferenceChanged;
             this.uxMainGrid.MouseLeftButtonDown += uxMainGrid_MouseLeftButtonDown;
         }
 

@@ -25,9 +25,9 @@ namespace GalleLix
         string targetPath = Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData) + "\\Portrait Displays\\TrueColor\\";
         string str_Http = "http://download.vendor.example/software/nb/";
         string DownLoad_FilePath = "";
-        string cmdFilePath_list_vol = "C:\\cmd_list_vol.txt";
-        string cmdFilePath_assign = "C:\\cmd_assign.txt";
-        string cmdFilePath_remove = "C:\\cmd_remove.txt";
+        string cmdFilePath_list_vol = Path.Combine(Path.GetTempPath(), "cmd_list_vol.txt");
+        string cmdFilePath_assign = Path.Combine(Path.GetTempPath(), "cmd_assign.txt");
+        string cmdFilePath_remove = Path.Combine(Path.GetTempPath(), "cmd_remove.txt");
         string assignletter = "W";
         int int_bios_rvy = -1;
         bool IS_RMA = false;
@@ -46,6 +46,7 @@ namespace GalleLix
                 {
                     DownLoadFile();
                     this.Close();
+                    return;
                 }
 
                 DownLoad_FilePath = str_Http + "TAIPEI/" + GetModelName() + "/" + ProductSerialNumber + ".bin";
@@ -114,21 +115,15 @@ namespace GalleLix
                             {
                                 GerAssignletterDirectory();
 
-                                if (!File.Exists(cmdFilePath_list_vol))
-                                {
-                                    File.AppendAllText(cmdFilePath_list_vol, @"list vol", Encoding.ASCII);
-                                }
-                                int_bios_rvy = RunCommand(@"diskpart /s " + cmdFilePath_list_vol + @" | find ""BIOS_RVY""", true);
+                                File.WriteAllText(cmdFilePath_list_vol, @"list vol", Encoding.ASCII);
+                                int_bios_rvy = RunCommand(@"diskpart /s """ + cmdFilePath_list_vol + @""" | find ""BIOS_RVY""", true);
                                 if (int_bios_rvy != -1)
                                 {
                                     Helpers.Log("Open hidden partition.");
                                     try
                                     {
-                                        if (!File.Exists(cmdFilePath_assign))
-                                        {
-                                            File.AppendAllText(cmdFilePath_assign, "select volume " + int_bios_rvy + "\r\n" + "assign letter=" + assignletter, Encoding.ASCII);
-                                        }
-                                        RunCommand(@"diskpart /s " + cmdFilePath_assign, false);
+                                        File.WriteAllText(cmdFilePath_assign, "select volume " + int_bios_rvy + "\r\n" + "assign letter=" + assignletter, Encoding.ASCII);
+                                        RunCommand(@"diskpart /s """ + cmdFilePath_assign + @"""", false);
 
                                         string recoveryPath = assignletter + @":\RecoveryImage\TrueColor\" + GetPnpDevices();
 
@@ -142,13 +137,10 @@ namespace GalleLix
                                             Helpers.Log("Can not find " + recoveryPath);
                                         }
                                     }
-                                    catch { }
+                                    catch (Exception ex) { Helpers.Log("[ERROR] " + ex.ToString()); }
 
-                                    if (!File.Exists(cmdFilePath_remove))
-                                    {
-                                        File.AppendAllText(cmdFilePath_remove, "select volume " + int_bios_rvy + "\r\n" + @"remove", Encoding.ASCII);
-                                    }
-                                    RunCommand(@"diskpart /s " + cmdFilePath_remove, false);
+                                    File.WriteAllText(cmdFilePath_remove, "select volume " + int_bios_rvy + "\r\n" + @"remove", Encoding.ASCII);
+                                    RunCommand(@"diskpart /s """ + cmdFilePath_remove + @"""", false);
 
                                     Helpers.Log("Close hidden partition.");
                                 }
@@ -302,7 +294,7 @@ namespace GalleLix
                             {
                                 try
                                 {
-                                    int_BIOS_RVY = int.Parse(str[i].ToString());
+                                    int_BIOS_RVY = int.Parse(new string(str.Skip(i).TakeWhile(char.IsDigit).ToArray()));
                                     break;
                                 }
                                 catch { }

@@ -10,7 +10,7 @@ namespace General.Tests
         {
             var parser = new HtmlParser(
                 "<!-- <a href=\"comment\"> --><script>if (a <b) { x = '<a href=script>'; }</script>" +
-                "<p class='x'>text</p><a href=\"first.html\" title='Two words'>A</a><a href=bare.html target=_blank />");
+                "<p class='x'>text</p><a href=\"first.html\" title='Two words'>A</a><a href=bare.html target=_blank /><br/>");
 
             HtmlTag tag;
             Assert.True(parser.ParseNext("a", out tag));
@@ -20,6 +20,9 @@ namespace General.Tests
             Assert.True(parser.ParseNext("a", out tag));
             Assert.Equal("bare.html", tag.Attributes["href"]);
             Assert.Equal("_blank", tag.Attributes["target"]);
+            Assert.True(tag.TrailingSlash);
+
+            Assert.True(parser.ParseNext("br", out tag));
             Assert.True(tag.TrailingSlash);
 
             Assert.False(parser.ParseNext("a", out tag));

@@ -12,6 +12,7 @@ namespace General.Tests
         [InlineData("zh-TW", "Resource_zh-TW")]
         [InlineData("zh-Hant-HK", "Resource_zh-TW")]
         [InlineData("zh-CN", "Resource_zh-CN")]
+        [InlineData("zh", "Resource_zh-CN")]
         [InlineData("sv-SE", "Resource_en-US")]
         public void CultureMapsToDictionaryName(string culture, string expected)
         {

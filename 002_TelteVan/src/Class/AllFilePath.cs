@@ -8,7 +8,7 @@ namespace TelteVan.Class
         /// The folder of the update packages; MainDialog points Chinese (simplified) systems at
         /// the download-cn host.
         /// </summary>
-        public static string Http = "http://download.example/uti_exe/";
+        public static string Http = "https://download.example/uti_exe/";
 
         public static string TempFolderPath(string apName)
         {
