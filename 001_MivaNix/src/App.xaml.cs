@@ -35,11 +35,8 @@ namespace MivaNix
                     {
                         if (stream == null)
                         {
-                            System.Windows.MessageBox.Show("Error! Unable to find '" + resourceName + "'! \nApplication will terminate.") ;
-
-                            // The process ends here with exit code 0; the return only satisfies
-                            // the handler's signature.
-                            Environment.Exit(0);
+                            // Not embedded (a satellite resource assembly, for one): the runtime
+                            // goes on with its own lookup.
                             return null;
                         }
                         byte[] assemblyData = new byte[stream.Length];

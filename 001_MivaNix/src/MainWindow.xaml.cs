@@ -466,6 +466,7 @@ namespace MivaNix
         private void btn_CheckUpdate_Click(object sender, RoutedEventArgs e)
         {
             Helpers.Log("Button 'Check Update' clicked.");
+            if (IsDownloading) return;
             ShowMessageBox("Scanning", MessageType.Scanning, true);
             QueryingDriverAndAppList(false);
         }
@@ -810,7 +811,7 @@ namespace MivaNix
                                     else
                                     {
                                         Helpers.Log("CRC is not matched. Delete folder and retry download again.");
-                                        FileProcess.DeleteFolder(storedDrv.TempFolderPath);
+                                        FileProcess.DeleteFolder(fullPathOfTempFolder);
                                     }
                                 }
                             }
@@ -1062,6 +1063,7 @@ namespace MivaNix
             if (!m_drvSelectedItem.InstalledVersion.Equals("Not installed"))
             {
                 ShowMessageBox(Application.Current.Resources.MergedDictionaries[0]["Tab_LiveUpdate_Please_uninstall_first"].ToString() + Environment.NewLine, MessageType.OnlyOK);
+                return;
             }
             ProcessByStatus(Driver.ProcessStatus.Unzipping);
         }
@@ -1274,6 +1276,8 @@ namespace MivaNix
                             }
                         }).Start();
                     }
+                    else
+                        UnzipError();
                 }
                 else
                 {
@@ -1386,6 +1390,7 @@ namespace MivaNix
                     SetInstallStatusWhenError(CurrDrv, Driver.ProcessStatus.SetupError);
                     ShowWarningMsgAndRestoreUI(Application.Current.Resources.MergedDictionaries[0]["Tab_LiveUpdate_Missing_Setup_File"].ToString());
                     ProcessAfterInstallCompleted(false);
+                    return;
                 }
 
                 if (isFileExists && IsPathInsideFolder(Path.Combine(execWorkingDirectory, execFilename), CurrDrv.TempFolderPath))

@@ -220,10 +220,8 @@ namespace jReminder
                                         }
                                     case "pt":
                                         {
-                                            // A bare "pt" culture has no second part, so lang[1]
-                                            // throws. The catch below then skips all localization,
-                                            // and the dictionaries from App.xaml stay in force.
-                                            if (lang[1] == "br")
+                                            // A bare "pt" culture has no second part and takes pt-PT.
+                                            if (lang.Length > 1 && lang[1] == "br")
                                             {//Multilingual App Toolkit Editor	Portuguese/pt-BR
                                                 languageResourceDictionary2.Source = new Uri("Languages/Resource_pt-BR.xaml", UriKind.Relative);
                                             }
@@ -435,7 +433,7 @@ namespace jReminder
 
         private void SetUIbyLCID()
         {
-            System.Globalization.CultureInfo cInfo = System.Threading.Thread.CurrentThread.CurrentCulture;
+            System.Globalization.CultureInfo cInfo = System.Threading.Thread.CurrentThread.CurrentUICulture;
             int LCID = cInfo.LCID;
             // These two LCIDs are forced to the sr-Latn-CS tag, which matches the Serbian resource
             // file picked in the constructor.
@@ -445,7 +443,7 @@ namespace jReminder
             }
             else
             {
-                currentLanguage = System.Globalization.CultureInfo.CurrentCulture.IetfLanguageTag;
+                currentLanguage = System.Globalization.CultureInfo.CurrentUICulture.IetfLanguageTag;
             }
 
 
@@ -824,10 +822,11 @@ namespace jReminder
         {
             // Any crash on the WinForms thread starts ReminderRecovery.exe and then ends this
             // process at once, skipping normal WPF shutdown.
-            Process.Start(path_reminderrecovery);
-            // If a crash happens before InitializeNotifyIcon, the icon field is still null and
-            // this check throws.
-            if (reminder_NotifyIcon.Icon != null)
+            // A crash before the constructor sets the recovery path, or before InitializeNotifyIcon,
+            // skips what is not there yet and still exits.
+            if (path_reminderrecovery != "")
+                Process.Start(path_reminderrecovery);
+            if (reminder_NotifyIcon != null && reminder_NotifyIcon.Icon != null)
             {
                 reminder_NotifyIcon.Dispose();
             }
@@ -846,8 +845,9 @@ namespace jReminder
             // restart-and-exit path.
             if (!(e.ExceptionObject is ThreadAbortException))
             {
-                Process.Start(path_reminderrecovery);
-                if (reminder_NotifyIcon.Icon != null)
+                if (path_reminderrecovery != "")
+                    Process.Start(path_reminderrecovery);
+                if (reminder_NotifyIcon != null && reminder_NotifyIcon.Icon != null)
                 {
                     reminder_NotifyIcon.Dispose();
                 }
@@ -991,7 +991,7 @@ namespace jReminder
             if (!reminder_AppBarInfo.GetSystemTaskBarPosition())
             {
                 WinForms.Application.Exit();
-                if (reminder_NotifyIcon.Icon != null)
+                if (reminder_NotifyIcon != null && reminder_NotifyIcon.Icon != null)
                 {
                     reminder_NotifyIcon.Dispose();
                 }
@@ -1114,7 +1114,7 @@ namespace jReminder
         #region Button Click Event
         private void rmRegisterButton_Click(object sender, RoutedEventArgs e)
         {
-            string procApplicationDir = System.IO.Path.GetDirectoryName(Assembly.GetExecutingAssembly().GetName().CodeBase);
+            string procApplicationDir = System.IO.Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
             Process p = new Process();
             p.StartInfo.FileName = procApplicationDir + @"\PELRAVELOnlineRegister.exe";
             try

@@ -302,15 +302,15 @@ namespace Notice
                 // per process. Running it again would append Wow6432Node and the subkeys a second
                 // time.
                 reg_key_software += @"\PELRAVEL\" + General.Constants.__WINDOW_TITLE_OF_HELP_DESK__ + @"\" + General.Constants.__REG_SUBKEY_NOTICE__;
-                period = Convert.ToInt32(Registry.GetValue(reg_key_software, General.Constants.__REG_KEYNAME_NOTICE_PERIOD__, 65535).ToString());
+                period = Convert.ToInt32((Registry.GetValue(reg_key_software, General.Constants.__REG_KEYNAME_NOTICE_PERIOD__, 65535) ?? 65535).ToString());
 
                 // Keeps only the region part, lowercased, for the lang field. For example, "zh-tw"
-                // gives "tw" and "en-us" gives "us".
+                // gives "tw", "en-us" gives "us" and "zh-hant-tw" gives "tw".
                 if (languageName.Length > 2)
                 {
                     if (languageName.Substring(0, 2).ToLower() == "zh")
                         bool_IsChinese = true;
-                    languageName = languageName.Substring(3, 2);
+                    languageName = languageName.Substring(languageName.LastIndexOf('-') + 1);
                 }
 
                 // 65535 is both the default and the "off" value. When the period key is missing,
@@ -542,18 +542,13 @@ namespace Notice
             paramList.Add(new KeyValuePair<string, string>("code", sbHash.ToString()));
             paramList.Add(new KeyValuePair<string, string>("lang", languageName));
 
-            HttpContent httpContent = new FormUrlEncodedContent(paramList);
-            HttpResponseMessage responseMessage = httpClient.PostAsync(requestUri, httpContent).Result;
-            responseMessage.EnsureSuccessStatusCode();
-            httpContent.Dispose();
-            if (httpClient != null)
+            using (httpClient)
+            using (HttpContent httpContent = new FormUrlEncodedContent(paramList))
+            using (HttpResponseMessage responseMessage = httpClient.PostAsync(requestUri, httpContent).Result)
             {
-                httpClient.Dispose();
-                httpClientHandler.Dispose();
+                responseMessage.EnsureSuccessStatusCode();
+                return responseMessage.Content.ReadAsStringAsync().Result;
             }
-            string ret = responseMessage.Content.ReadAsStringAsync().Result;
-            responseMessage.Dispose();
-            return ret;
         }
 
         /// <summary>

@@ -170,6 +170,7 @@ namespace CalraNex
                     Helpers.ShowDebug(ex.Message);
                     SetCurrentStatusAndSaveUpdateProgress(CurrDrv, Driver.ProcessStatus.Downloadfailed);
                     IncreaseErrorCountAndSetStatus(CurrDrv);
+                    EndThisInstance();
                 }
                 catch (Exception ex)
                 {
@@ -177,6 +178,7 @@ namespace CalraNex
                     Helpers.ShowDebug(ex.Message);
                     SetCurrentStatusAndSaveUpdateProgress(CurrDrv, Driver.ProcessStatus.Downloadfailed);
                     IncreaseErrorCountAndSetStatus(CurrDrv);
+                    EndThisInstance();
                 }
             }
             else
@@ -208,6 +210,7 @@ namespace CalraNex
                 SetCurrentStatusAndSaveUpdateProgress(mDataSet.HotfixLst_NeedToBeUpdated[m_iProcessingItemIndex], Driver.ProcessStatus.Downloadfailed);
                 IncreaseErrorCountAndSetStatus(mDataSet.HotfixLst_NeedToBeUpdated[m_iProcessingItemIndex]);
                 m_webClient.Dispose();
+                EndThisInstance();
                 return;
             }
             Helpers.Log("Download complete.");
@@ -442,7 +445,7 @@ namespace CalraNex
                 try
                 {
                     SetCurrentStatusAndSaveUpdateProgress(driver, Driver.ProcessStatus.Installing);
-                    Process installProcess = new Process();
+                    Process installProcess = InstallProcess = new Process();
                     installProcess.StartInfo.WorkingDirectory = execWorkingDirectory;
                     installProcess.StartInfo.FileName = Path.Combine(execWorkingDirectory, execFilename);
                     installProcess.StartInfo.UseShellExecute = false;

@@ -30,6 +30,7 @@ namespace SytaRa
                 // and would start another timer.
                 this.IsVisibleChanged -= UC_RegisterationCompletePopUp_IsVisibleChanged;
                 this.Visibility = System.Windows.Visibility.Collapsed;
+                WorkTimer?.Dispose();
                 ((System.Windows.Controls.UserControl)System.Windows.Window.GetWindow(this).FindName("uc_mainwindow_register_completed")).Visibility = System.Windows.Visibility.Visible;
 
             }
@@ -67,6 +68,7 @@ namespace SytaRa
             // next execute repeat_exe_time (milisecond)
             long repeat_exe_time = 3 * 1000;
             // Create timer , if there have next execute repeat_exe_time(milisecond) new an other callback
+            WorkTimer?.Dispose();
             WorkTimer = new System.Threading.Timer(timercb, null, TimeSpan.FromMilliseconds(Start_Exe_time), TimeSpan.FromMilliseconds(repeat_exe_time));
 
         }

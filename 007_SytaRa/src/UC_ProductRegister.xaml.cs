@@ -166,7 +166,7 @@ namespace SytaRa
                 days = Enumerable.Range(1, DateTime.DaysInMonth(date.Year, date.Month)).ToArray();
                 uc_product_register_day.ItemsSource = days;
                 int i = 0;
-                i = uc_product_register_day.Items.IndexOf(DateTime.Now.Day);
+                i = uc_product_register_day.Items.IndexOf(Convert.ToInt32(day));
                 if (i < 0)
                     i = uc_product_register_day.Items.Count - 1;
                 uc_product_register_day.SelectedItem = uc_product_register_day.Items[i];
@@ -197,7 +197,7 @@ namespace SytaRa
 
                 days = Enumerable.Range(1, DateTime.DaysInMonth(DateTime.Now.Year, DateTime.Now.Month)).ToArray();
                 uc_product_register_day.ItemsSource = days;
-                var years = Enumerable.Range(DateTime.Now.Year, 10);
+                var years = Enumerable.Range(DateTime.Now.Year - 9, 10);
 
                 uc_product_register_year.ItemsSource = years.ToArray();
                 int n = 0;
@@ -252,7 +252,7 @@ namespace SytaRa
                     uc_product_register_month.ItemsSource = MonthNames;
                     days = Enumerable.Range(1, DateTime.DaysInMonth(DateTime.Now.Year, DateTime.Now.Month)).ToArray();
                     uc_product_register_day.ItemsSource = days;
-                    var y = Enumerable.Range(DateTime.Now.Year, 10);
+                    var y = Enumerable.Range(DateTime.Now.Year - 9, 10);
                     uc_product_register_year.ItemsSource = y.ToArray();
                     int n = 0;
                     int i = 0;
@@ -396,6 +396,11 @@ namespace SytaRa
             {
                 string responseFromServer = Encoding.UTF8.GetString(e.Result);
                 var jsonResponse = JsonConvert.DeserializeObject<JObject>(responseFromServer);
+                if (!(jsonResponse["data"] is JArray))
+                {
+                    client_Load_Store.Dispose();
+                    return;
+                }
                 int rootObject1iii = JToken.Parse(responseFromServer).Value<JArray>("data").Count;
                 returnStores.Name = new string[(rootObject1iii)];
                 int i = 0;
@@ -454,10 +459,15 @@ namespace SytaRa
             {
                 string responseFromServer = Encoding.UTF8.GetString(e.Result);
                 var jsonResponse = JsonConvert.DeserializeObject<JObject>(responseFromServer);
+                if (!(jsonResponse["data"] is JArray))
+                {
+                    client_LoadCountries.Dispose();
+                    return;
+                }
                 int rootObject1iii = JToken.Parse(responseFromServer).Value<JArray>("data").Count;
                     foreach (JToken result in jsonResponse["data"])
                     {
-                        if (Culture[1] == result.Value<string>("code").ToLower())
+                        if (Culture.Length > 1 && Culture[1] == result.Value<string>("code").ToLower())
                         {
                             Properties.Settings.Default.country = result.Value<string>("name");
                             Properties.Settings.Default.Save();
@@ -622,6 +632,7 @@ namespace SytaRa
             }
             if (e.Error != null)
             {
+                System.Windows.MessageBox.Show(e.Error.Message);
                 client_Send.Dispose();
                 return;
             }
