@@ -78,7 +78,7 @@ namespace General
         internal static string QueryServer(List<KeyValuePair<string,string>> postData)
         {
             HttpClient httpClient = new HttpClient();
-            Connect.CreateHttpClient(
+            CreateHttpClient(
                  ref httpClient,
                  new MediaTypeWithQualityHeaderValue("multipart/form-data")
                  );
@@ -222,8 +222,8 @@ namespace General
                     //Setting the Leap Indicator, Version Number and Mode values
                     ntpData[0] = 0x1B; //LI = 0 (no warning), VN = 3 (IPv4 only), Mode = 3 (Client Mode)
 
-                    var segments = Array.Find(Dns.GetHostEntry(server).AddressList, address => address.AddressFamily == AddressFamily.InterNetwork);
-                    var endPoint = new IPEndPoint(segments, 123);
+                    var serverAddress = Array.Find(Dns.GetHostEntry(server).AddressList, address => address.AddressFamily == AddressFamily.InterNetwork);
+                    var endPoint = new IPEndPoint(serverAddress, 123);
 
                     using (var socket = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp))
                     {
@@ -235,10 +235,10 @@ namespace General
 
                         //Offset to get to the "Transmit Timestamp" field (time at which the reply 
                         //departed the server for the client, in 64-bit timestamp format."
-                        ulong intPart = System.BitConverter.ToUInt32(ntpData, 40);
+                        ulong intPart = BitConverter.ToUInt32(ntpData, 40);
 
                         //and get the fractional part
-                        ulong fractPart = System.BitConverter.ToUInt32(ntpData, 44);
+                        ulong fractPart = BitConverter.ToUInt32(ntpData, 44);
 
                         //SwapEndianness: is very import for reading 64bits Big Ending value.
                         ulong intPartSwapEndianness = SwapEndianness(intPart);

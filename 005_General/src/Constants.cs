@@ -13,8 +13,8 @@ namespace General
 	{
 		#region [Windows Title]
 		/// <summary>
-		/// Lines 37, 53 and 142 read these title and name fields. Keep these declarations above
-		/// those lines so their values are already set when those lines run.
+		/// __EXE_FILENAMES__, __FOLDER_NAME_APPLICATION__ and __REG_HELP_DESK__ read these title and
+		/// name fields. Keep these declarations above them so their values are already set.
 		/// </summary>
 		public static String __PROJECT_NAME_OF_HELP_DESK__ = "HELP DESK";
 		public static String __WINDOW_TITLE_OF_NOTICE__ = "PELRAVEL Notification";
@@ -62,7 +62,7 @@ namespace General
 		public static String __FOLDER_NAME_COMPANY__ = "PELRAVEL";
 		/// <summary>
 		/// The settings folder name is the Help Desk window title. Renaming that title also moves
-		/// the settings folder under ProgramData and the registry key on line 142. Existing data
+		/// the settings folder under ProgramData and the registry key __REG_HELP_DESK__. Existing data
 		/// stays at the old location.
 		/// </summary>
 		public static String __FOLDER_NAME_APPLICATION__ = __WINDOW_TITLE_OF_HELP_DESK__;
@@ -93,7 +93,7 @@ namespace General
 		/// RegisterWindowMessage returns the same id to every process that registers the same
 		/// string. Any program that registers "CloseWindow" shares this message number.
 		/// </summary>
-		public static uint __WM_SENDER_UPDAER__ = NativeMethods.RegisterWindowMessage("CloseWindow");
+		public static uint __WM_SENDER_UPDATER__ = NativeMethods.RegisterWindowMessage("CloseWindow");
 
 		#region Receiver Constants Value
 		/// <summary>
@@ -163,19 +163,19 @@ namespace General
 
 		#region Registry Key
 		/// <summary>
-		/// This path is built from the Help Desk window title, so it depends on line 17 being
+		/// This path is built from the Help Desk window title, so it depends on __WINDOW_TITLE_OF_HELP_DESK__ being
 		/// declared first. The Wow6432Node segment is fixed in the string, so the path ends up the
 		/// same in any build.
 		/// </summary>
 		public static String __REG_HELP_DESK__ = "SOFTWARE\\Wow6432Node\\PELRAVEL\\" + __WINDOW_TITLE_OF_HELP_DESK__;
 		public static String __REG_SUBKEY_LIVE_UPDATE__ = "Live Update";
 		/// <summary>
-		/// "LastUpdate" is also used under the Hotfix subkey on line 152. The two values stay
+		/// "LastUpdate" is also used under the Hotfix subkey (__REG_KEYNAME_HOTFIX_LAST_UPDATE__). The two values stay
 		/// separate only because they live under different subkeys.
 		/// </summary>
 		public static String __REG_KEYNAME_LIVE_UPDATE_LAST_UPDATE__ = "LastUpdate";
 		/// <summary>
-		/// "Period" is also the value name on line 157, kept apart by the Notice subkey.
+		/// "Period" is also the value name of __REG_KEYNAME_NOTICE_PERIOD__, kept apart by the Notice subkey.
 		/// </summary>
 		public static String __REG_KEYNAME_LIVE_UPDATE_PERIOD__ = "Period";
 		public static String __REG_KEYNAME_LIVE_UPDATE_EXIST_NEW_HELP_DESK_IN_SERVER__ = "ExistsNewHelpDeskInServer";
@@ -215,7 +215,7 @@ namespace General
 
 		#endregion
 		#endregion
-		#region MB ID Constatns
+		#region MB ID Constants
 		/// <summary>
 		/// The list holds "PELRAVEL" and "SYVANO" in upper case as well as a mixed-case company
 		/// name. Adding a maker needs a new entry written in the same form the lookup compares

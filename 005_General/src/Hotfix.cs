@@ -119,7 +119,7 @@ namespace General
             {
                 if (hotfixHistory.Name.Equals(hotfixName, StringComparison.OrdinalIgnoreCase))
                 {
-                    if (hotfixHistory.InstallationStatus == 1)
+                    if (hotfixHistory.InstallationStatus == (int)HotfixHistory.Status.Succeed)
                     {
                         return true;
                     }
@@ -242,7 +242,7 @@ namespace General
             Unknown = 2
         }
 
-        private string _name { get; set; }
+        private string _name;
 
         public string Name
         {
@@ -250,7 +250,7 @@ namespace General
             set { _name = value; }
         }
 
-        private int _errorCount { get; set; }
+        private int _errorCount;
 
         public int ErrorCount
         {
@@ -258,7 +258,7 @@ namespace General
             set { _errorCount = value; }
         }
 
-        private int _installationStatus { get; set; }
+        private int _installationStatus;
 
         public int InstallationStatus
         {

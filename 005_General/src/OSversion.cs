@@ -81,11 +81,11 @@ namespace General
             OSversion.dwMinorVersion = 3;
 
             ulong dwlConditionMask = 0;
-            // Condition 3 is VER_GREATER_EQUAL, so the check is version ≥ 6.3, which means Windows
+            // VER_GREATER_EQUAL makes the check version ≥ 6.3, which means Windows
             // 8.1 or later, not only 8.1. Without an application manifest, later Windows versions
             // may report 6.2 and fail this check.
-            dwlConditionMask = VerSetConditionMask(dwlConditionMask, (uint)typeMask.VER_MAJORVERSION, 3);
-            dwlConditionMask = VerSetConditionMask(dwlConditionMask, (uint)typeMask.VER_MINORVERSION, 3);
+            dwlConditionMask = VerSetConditionMask(dwlConditionMask, (uint)typeMask.VER_MAJORVERSION, (byte)conditionMask.VER_GREATER_EQUAL);
+            dwlConditionMask = VerSetConditionMask(dwlConditionMask, (uint)typeMask.VER_MINORVERSION, (byte)conditionMask.VER_GREATER_EQUAL);
 
             return VerifyVersionInfo(ref OSversion,
                                           (UInt32)(typeMask.VER_MAJORVERSION
