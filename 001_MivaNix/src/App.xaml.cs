@@ -22,16 +22,15 @@ namespace MivaNix
                     thisAssembly.EntryPoint.DeclaringType.Namespace,
                     new AssemblyName(args.Name).Name
                     );
-                Assembly.GetExecutingAssembly().GetManifestResourceNames();
                 // Requests naming OptaneShellExt fail at once with FileLoadException and are never
                 // looked up as resources.
                 if (resourceName.Contains("OptaneShellExt"))
                 {
-                    throw new System.IO.FileLoadException("Cannot find embedded resource - " + resourceName);
+                    throw new FileLoadException("Cannot find embedded resource - " + resourceName);
                 }
                 try
                 {
-                    using (System.IO.Stream stream = Assembly.GetExecutingAssembly().GetManifestResourceStream(resourceName))
+                    using (Stream stream = Assembly.GetExecutingAssembly().GetManifestResourceStream(resourceName))
                     {
                         if (stream == null)
                         {
@@ -48,7 +47,7 @@ namespace MivaNix
                 {
                     // Any load failure reaches the runtime as FileLoadException, with the original
                     // as inner exception.
-                    throw new System.IO.FileLoadException("Cannot find embedded resource - " + resourceName, ex);
+                    throw new FileLoadException("Cannot find embedded resource - " + resourceName, ex);
                 }
 
             };

@@ -162,7 +162,7 @@ namespace MivaNix
 
         #endregion
 
-        #region Mutal Exclusion
+        #region Mutual Exclusion
 
         private static Mutex mutex;
         private static object syncObject = new object();
@@ -177,7 +177,7 @@ namespace MivaNix
             {
                 bool createdNew;
                 string path = new FileInfo(Assembly.GetExecutingAssembly().Location).Name;
-                mutex = new System.Threading.Mutex(true, @"Global\" + path, out createdNew);
+                mutex = new Mutex(true, @"Global\" + path, out createdNew);
                 if (createdNew)
                     mutex.ReleaseMutex();
 
@@ -624,7 +624,7 @@ namespace MivaNix
                     string jsonFormatted = JsonConvert.SerializeObject(serialJRes, Formatting.Indented);
                     try
                     {
-                        StreamWriter yourFile = File.CreateText(Environment.GetFolderPath(Environment.SpecialFolder.Personal)
+                        StreamWriter jsonFile = File.CreateText(Environment.GetFolderPath(Environment.SpecialFolder.Personal)
                             + @"\"
                             + tBox_modelName_for_long_name.Text
                             + "_"
@@ -632,10 +632,10 @@ namespace MivaNix
                             + "_"
                             + DateTime.Now.ToString("yyyyMMddhhmmss")  
                             + ".json");
-                        yourFile.WriteLine(jsonFormatted);
-                        yourFile.Flush();
-                        yourFile.Close();
-                        yourFile.Dispose();
+                        jsonFile.WriteLine(jsonFormatted);
+                        jsonFile.Flush();
+                        jsonFile.Close();
+                        jsonFile.Dispose();
                     }
                     catch (Exception ex)
                     { 
@@ -779,16 +779,16 @@ namespace MivaNix
                             storedDrv.ServerHasNewerVersion = storedDrv.IsShowingDownloadButton;
                         }
 
-                        foreach (var rBottomPanelDrv in m_dataset.DrvLst_NeedToBeUpdated)
+                        foreach (var listedDrv in m_dataset.DrvLst_NeedToBeUpdated)
                         {
-                            if (rBottomPanelDrv.Guid.IgnoreCaseEquals(storedDrv.Guid) && rBottomPanelDrv.Name.IgnoreCaseEquals(storedDrv.Name))
+                            if (listedDrv.Guid.IgnoreCaseEquals(storedDrv.Guid) && listedDrv.Name.IgnoreCaseEquals(storedDrv.Name))
                             {
                                 string fullPathOfTempFolder = string.Empty;
                                 string pathOfDownloadedFile = string.Empty;
                                 if (storedDrv.PathToDownloadedFile == null)
                                 {
-                                    fullPathOfTempFolder = FileProcess.CombinePath(defaultDownloadPath, rBottomPanelDrv.Name);
-                                    pathOfDownloadedFile = FileProcess.CombinePath(fullPathOfTempFolder, rBottomPanelDrv.File);
+                                    fullPathOfTempFolder = FileProcess.CombinePath(defaultDownloadPath, listedDrv.Name);
+                                    pathOfDownloadedFile = FileProcess.CombinePath(fullPathOfTempFolder, listedDrv.File);
                                     if (!IsPathInsideFolder(fullPathOfTempFolder, defaultDownloadPath) || !IsPathInsideFolder(pathOfDownloadedFile, fullPathOfTempFolder))
                                     {
                                         continue;
@@ -802,11 +802,11 @@ namespace MivaNix
 
                                 if (File.Exists(pathOfDownloadedFile))
                                 {
-                                    if (FileProcess.IsCrc32Match(pathOfDownloadedFile, rBottomPanelDrv.Crc))
+                                    if (FileProcess.IsCrc32Match(pathOfDownloadedFile, listedDrv.Crc))
                                     {
-                                        SetUpdateItemUI(rBottomPanelDrv, UpdateItemUIStatus.ShowInstall);
-                                        rBottomPanelDrv.TempFolderPath = fullPathOfTempFolder;
-                                        rBottomPanelDrv.PathToDownloadedFile = pathOfDownloadedFile;
+                                        SetUpdateItemUI(listedDrv, UpdateItemUIStatus.ShowInstall);
+                                        listedDrv.TempFolderPath = fullPathOfTempFolder;
+                                        listedDrv.PathToDownloadedFile = pathOfDownloadedFile;
                                     }
                                     else
                                     {
@@ -851,16 +851,16 @@ namespace MivaNix
             HideAll
         }
 
-        private void SetUpdateItemUI(Driver CurrDrv, UpdateItemUIStatus uiStaus)
+        private void SetUpdateItemUI(Driver CurrDrv, UpdateItemUIStatus uiStatus)
         {
             if (!Dispatcher.CheckAccess())
             {
                 Dispatcher.BeginInvoke(
-                    new Action<Driver, UpdateItemUIStatus>(SetUpdateItemUI), CurrDrv, uiStaus);
+                    new Action<Driver, UpdateItemUIStatus>(SetUpdateItemUI), CurrDrv, uiStatus);
                 return;
             }
 
-            switch (uiStaus)
+            switch (uiStatus)
             {
                 case UpdateItemUIStatus.ShowDownload:
                     CurrDrv.IsShowingDownloadButton = CurrDrv.ServerHasNewerVersion;
@@ -963,7 +963,7 @@ namespace MivaNix
 
         private System.Collections.Generic.List<Driver> m_DrvLst_Updating;
 
-        private void ToolTipClosingCallBack(object p_useless)
+        private void ToolTipClosingCallBack(object state)
         {
             // This code is used to access the UI element so we need to use the
             // Dispatcher to allow us to be on the correct thread
@@ -1250,7 +1250,6 @@ namespace MivaNix
 
                 if (Directory.Exists(CurrDrv.TempFolderPath))
                 {
-                    CurrDrv.Link.Remove(0, CurrDrv.Link.LastIndexOf('/') + 1);
                     if (File.Exists(CurrDrv.PathToDownloadedFile))
                     {
                         string unpackDirectory = CurrDrv.TempFolderPath;
@@ -1258,10 +1257,10 @@ namespace MivaNix
                         {
                             try
                             {
-                                using (ZipFile zip1 = ZipFile.Read(CurrDrv.PathToDownloadedFile))
+                                using (ZipFile zip = ZipFile.Read(CurrDrv.PathToDownloadedFile))
                                 {
-                                    zip1.ExtractProgress += new EventHandler<ExtractProgressEventArgs>(zip1_ExtractProgress);
-                                    zip1.ExtractAll(unpackDirectory, Ionic.Zip.ExtractExistingFileAction.OverwriteSilently);
+                                    zip.ExtractProgress += new EventHandler<ExtractProgressEventArgs>(zip_ExtractProgress);
+                                    zip.ExtractAll(unpackDirectory, Ionic.Zip.ExtractExistingFileAction.OverwriteSilently);
                                 }
                             }
                             catch (ZipException zipExp)
@@ -1307,12 +1306,12 @@ namespace MivaNix
             ProcessAfterInstallCompleted(false);
         }
 
-        private void zip1_ExtractProgress(object sender, ExtractProgressEventArgs e)
+        private void zip_ExtractProgress(object sender, ExtractProgressEventArgs e)
         {
             if (!Dispatcher.CheckAccess())
             {
                 Dispatcher.BeginInvoke(
-                    new EventHandler<ExtractProgressEventArgs>(zip1_ExtractProgress), sender, e);
+                    new EventHandler<ExtractProgressEventArgs>(zip_ExtractProgress), sender, e);
                 return;
             }
             if (e.EventType == ZipProgressEventType.Extracting_AfterExtractAll)
@@ -1492,8 +1491,8 @@ namespace MivaNix
                 if (m_ChildProcList != null && m_ChildProcList.Count > 0)
                 {
                     int MinWaitTimeInMilliseconds = 60000;
-                    TimeSpan utFstScanTime = new TimeSpan(DateTime.Now.Ticks);
-                    TimeSpan utCurScanTime = new TimeSpan(DateTime.Now.Ticks);
+                    TimeSpan firstScanTime = new TimeSpan(DateTime.Now.Ticks);
+                    TimeSpan currentScanTime = new TimeSpan(DateTime.Now.Ticks);
                     try
                     {
                         while (!m_ChildProcList.All(x => x.HasExited))
@@ -1510,8 +1509,8 @@ namespace MivaNix
                             });
                             Helpers.Log($"Wait for child process {procName} to exit.");
 
-                            utCurScanTime = new TimeSpan(DateTime.Now.Ticks);
-                            if (((utCurScanTime.Subtract(utFstScanTime)).Duration()).TotalMilliseconds > MinWaitTimeInMilliseconds && allSetupHasExited)
+                            currentScanTime = new TimeSpan(DateTime.Now.Ticks);
+                            if (((currentScanTime.Subtract(firstScanTime)).Duration()).TotalMilliseconds > MinWaitTimeInMilliseconds && allSetupHasExited)
                                 break;
 
                             Thread.Sleep(1000);
@@ -1600,18 +1599,18 @@ namespace MivaNix
         private void SizeChange()
         {
             double screen_width = System.Windows.Forms.Screen.PrimaryScreen.Bounds.Width;
-            double screen_high = System.Windows.Forms.Screen.PrimaryScreen.Bounds.Height;
+            double screen_height = System.Windows.Forms.Screen.PrimaryScreen.Bounds.Height;
             double screen_width_original = System.Windows.SystemParameters.PrimaryScreenWidth;
-            double screen_high_original = System.Windows.SystemParameters.PrimaryScreenHeight;
+            double screen_height_original = System.Windows.SystemParameters.PrimaryScreenHeight;
 
-            double age_x = screen_width / screen_width_original;
-            double age_y = screen_high / screen_high_original;
+            double ratio_x = screen_width / screen_width_original;
+            double ratio_y = screen_height / screen_height_original;
 
             const double INITIAL_WIDTH = 1260;
             const double INITIAL_HEIGHT = 820;
 
-            this.Width = INITIAL_WIDTH * (screen_width / 1920) / age_x;
-            this.Height = INITIAL_HEIGHT * (screen_high / 1080) / age_y;
+            this.Width = INITIAL_WIDTH * (screen_width / 1920) / ratio_x;
+            this.Height = INITIAL_HEIGHT * (screen_height / 1080) / ratio_y;
         }
 
         #endregion
@@ -1735,7 +1734,7 @@ namespace MivaNix
                 msg_window.Owner = this;
 
                 msg_window.ShowDialog();
-                mrt = msg_window.messageType;
+                mrt = msg_window.messageReturnType;
             }
             return mrt;
         }

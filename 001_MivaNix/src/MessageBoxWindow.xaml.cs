@@ -18,7 +18,7 @@ namespace MivaNix
         /// Holds the user's choice. It is set only by the OK or Later handlers, so it keeps its
         /// default if the window closes any other way.
         /// </summary>
-        private MainWindow.MessageReturnType MRT;
+        private MainWindow.MessageReturnType m_messageReturnType;
         private double windows_Left;
         
         public double Windows_Left
@@ -27,10 +27,10 @@ namespace MivaNix
             set { windows_Left = value;}
         }
 
-        public MainWindow.MessageReturnType messageType
+        public MainWindow.MessageReturnType messageReturnType
         {
-            get { return MRT;}
-            set { MRT = value;}
+            get { return m_messageReturnType;}
+            set { m_messageReturnType = value;}
         }
 
         public MessageBoxWindow()
@@ -50,15 +50,15 @@ namespace MivaNix
         }
         void btn_Later_Click(object sender, RoutedEventArgs e)
         {
-            // Set the result before Close so the caller can read messageType once the window has
+            // Set the result before Close so the caller can read messageReturnType once the window has
             // closed.
-            this.MRT = MainWindow.MessageReturnType.Later;
+            this.m_messageReturnType = MainWindow.MessageReturnType.Later;
             this.Close();
         }    
 
         void btnOnly_OK_Click(object sender, RoutedEventArgs e)
         {
-            this.MRT = MainWindow.MessageReturnType.Ok;
+            this.m_messageReturnType = MainWindow.MessageReturnType.Ok;
             this.Close();
         }
 
@@ -112,21 +112,21 @@ namespace MivaNix
         private void SizeChange()
         {
             //取得設定用螢幕解析度，並且做修正
-            double currentWidths = Screen.PrimaryScreen.Bounds.Width;
+            double currentWidth = Screen.PrimaryScreen.Bounds.Width;
             double currentHeight = Screen.PrimaryScreen.Bounds.Height;
 
-            double curentWindow_Width = SystemParameters.PrimaryScreenWidth;
+            double currentWindow_Width = SystemParameters.PrimaryScreenWidth;
             double currentWindow_Height = SystemParameters.PrimaryScreenHeight;
 
             // Physical pixels divided by device-independent units gives the display scale factor,
             // e.g. 1920 / 1280 = 1.5 at 150%.
-            double Radio_W = currentWidths / curentWindow_Width;
-            double Radio_H = currentHeight / currentWindow_Height;
+            double Ratio_W = currentWidth / currentWindow_Width;
+            double Ratio_H = currentHeight / currentWindow_Height;
             // The design size is 1260x820 on 1920x1080. Scaling by the screen width and then
             // dividing by the scale factor gives units WPF can use. For example, 1920 px at 1.5
             // gives 1260 / 1.5 = 840 units, which is still 1260 physical pixels.
-            this.Width = (1260d * (currentWidths / 1920d)) / Radio_W;
-            this.Height = (820d * (currentHeight / 1080d)) / Radio_H;
+            this.Width = (1260d * (currentWidth / 1920d)) / Ratio_W;
+            this.Height = (820d * (currentHeight / 1080d)) / Ratio_H;
         }
     }
 }

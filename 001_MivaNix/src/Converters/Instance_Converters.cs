@@ -16,8 +16,8 @@ namespace MivaNix.Converters
             string current_name = (string)value;
             if (current_name.WordCount() > 2)
             { 
-                var spilited_name_Array = current_name.Split(' ');
-                return spilited_name_Array[0];
+                var split_name_Array = current_name.Split(' ');
+                return split_name_Array[0];
             }
             return current_name;
         }
@@ -35,11 +35,11 @@ namespace MivaNix.Converters
     /// </summary>
     public class TwoBooleanToGridHeightConverter : IMultiValueConverter
     { 
-        #region "Row Height Variablies"
+        #region "Row Height Variables"
         private const double Row_1_Height = 55;
         private const double Row_2_Height = 65;
         private const double Row_3_Height = 80;
-        #endregion "Row Height Variablies"
+        #endregion "Row Height Variables"
 
         public object Convert(object[] values, Type TargetType, object parameter, 
                               System.Globalization.CultureInfo culture)
@@ -100,9 +100,9 @@ namespace MivaNix.Converters
                               System.Globalization.CultureInfo culture)
         {
             // true gives white text and false gives grey.
-            bool _is_deepsleep_mode = (bool)value;
+            bool _is_white_text = (bool)value;
 
-            return _is_deepsleep_mode ? (System.Windows.Media.SolidColorBrush)
+            return _is_white_text ? (System.Windows.Media.SolidColorBrush)
                 (new System.Windows.Media.BrushConverter().ConvertFrom("#FFFFFF")) :
                 (System.Windows.Media.SolidColorBrush)(new System.Windows.Media.BrushConverter().ConvertFrom("#999999"));
         }
