@@ -27,12 +27,12 @@ namespace TelteVan
         [DllImport("user32.dll", CharSet = CharSet.Auto, SetLastError = true)]
         public static extern int RegisterWindowMessage(string lpString);
 
-        HttpDownloadFile fileDownLoad = new HttpDownloadFile();
+        HttpDownloadFile fileDownload = new HttpDownloadFile();
 
         System.Windows.Forms.Timer timer_download = new System.Windows.Forms.Timer();
 
-        string str_updateFinfsh = "";
-        bool bool_DownloadFileFaild = false;
+        string str_updateFinish = "";
+        bool bool_DownloadFileFailed = false;
 
         public string str_ApName = "Help Desk";
         public bool return_value = false;
@@ -54,12 +54,12 @@ namespace TelteVan
 
                 int WM_USER_FEEDBACK = 1;
 
-                IntPtr myApp = FindWindow(null, "PELRAVEL Help Desk");
-                if (myApp != IntPtr.Zero) {
-                    var PtrValue1 = myApp.ToInt32();
-                    Int32 iResult1 = MainDialog.RegisterWindowMessage("CloseWindow");
+                IntPtr helpDeskWindow = FindWindow(null, "PELRAVEL Help Desk");
+                if (helpDeskWindow != IntPtr.Zero) {
+                    var helpDeskHandle = helpDeskWindow.ToInt32();
+                    Int32 closeWindowMessage = RegisterWindowMessage("CloseWindow");
 
-                    Int32 iResult = MainDialog.SendMessage(PtrValue1, iResult1, WM_USER_FEEDBACK, IntPtr.Zero.ToInt32());
+                    SendMessage(helpDeskHandle, closeWindowMessage, WM_USER_FEEDBACK, IntPtr.Zero.ToInt32());
                 }
 
                 Thread thread = new Thread(new ThreadStart(Download));
@@ -82,7 +82,7 @@ namespace TelteVan
         }
 
         void timer_download_Tick(object sender, EventArgs e) {
-            double percentageComplete = fileDownLoad.GetProgress() * 100f;
+            double percentageComplete = fileDownload.GetProgress() * 100f;
             if (!double.IsNaN(percentageComplete)) {
                 percentageComplete = Math.Round(percentageComplete);
                 txt_content_load_progress.Text = percentageComplete.ToString() + "%";
@@ -93,7 +93,7 @@ namespace TelteVan
                 this.timer_download.Stop();
                 this.timer_download.Dispose();
             }
-            if (bool_DownloadFileFaild == true) {
+            if (bool_DownloadFileFailed == true) {
                 this.timer_download.Stop();
                 this.Close();
             }
@@ -127,7 +127,7 @@ namespace TelteVan
         //Silent Background DoWork
         void bw_Silent_DoWork(object sender, DoWorkEventArgs e) {
             try {
-                cfunction.ExecuteShellCommand1(AllFilePath.TempFolderPath(str_ApName) + "\\setup.exe", "/s");
+                cfunction.ExecuteShellCommand(AllFilePath.TempFolderPath(str_ApName) + "\\setup.exe", "/s");
             }
             catch {
                 e.Cancel = true;
@@ -144,13 +144,13 @@ namespace TelteVan
                 return;
             }
             this.txt_content_load.Visibility = this.txt_content_load_progress.Visibility = this.rect_progress_background.Visibility = this.rect_progress.Visibility = System.Windows.Visibility.Collapsed;
-            this.txt_title.Text = str_updateFinfsh;
+            this.txt_title.Text = str_updateFinish;
             this.img_update.Source = (ImageSource)cfunction.GetImageSource("TelteVan", "images/export", "cmdcnt_pop_ic_update.png");
             this.txt_content_restart.Visibility = this.btn_Resternow.Visibility = System.Windows.Visibility.Visible;
         }
 
         void Download() {
-            bool_DownloadFileFaild = !fileDownLoad.DownloadToFile(AllFilePath.Http + UPGRADE_FILE.Name, AllFilePath.TempFolderPath(str_ApName) + "\\" + UPGRADE_FILE.Name);
+            bool_DownloadFileFailed = !fileDownload.DownloadToFile(AllFilePath.Http + UPGRADE_FILE.Name, AllFilePath.TempFolderPath(str_ApName) + "\\" + UPGRADE_FILE.Name);
         }
 
 		private void loadCurrentXMLFile(string currentXml) {
@@ -165,8 +165,7 @@ namespace TelteVan
             xdoc.InnerXml = currentXml;
 
             var strKey = userLanguage;
-            XmlNode xnl = null;
-            xnl = xdoc.SelectSingleNode("//root//languageList//languageItem[@id='" + strKey + "']");
+            XmlNode xnl = xdoc.SelectSingleNode("//root//languageList//languageItem[@id='" + strKey + "']");
 			if (xnl == null) {
                 strKey = userLanguage.Substring(0, 2);
                 xnl = xdoc.SelectSingleNode("//root//languageList//languageItem[@id='" + strKey + "']");
@@ -200,7 +199,7 @@ namespace TelteVan
             this.btn_later.Content = xnl.InnerText;
 
             xnl = xdoc.SelectSingleNode("//root//languageList//languageItem[@id='" + strKey + "']//str_updateFinfsh");
-            str_updateFinfsh = xnl.InnerText;
+            str_updateFinish = xnl.InnerText;
         }
 
         private void SizeChange() 
@@ -214,10 +213,10 @@ namespace TelteVan
 
             //找出和xaml的螢幕解析度的差別
             double change_width = screenWidth_now / screenWidth_org ;
-            double change_Hight = screenHeight_now / screenHeight_org;
+            double change_Height = screenHeight_now / screenHeight_org;
             //改變視窗大小
             this.Width = this.Width * (screenWidth_now / 1920)/change_width ;
-            this.Height = this.Height * (screenHeight_now / 1080)/change_Hight;
+            this.Height = this.Height * (screenHeight_now / 1080)/change_Height;
             //視窗置中顯示
             this.WindowStartupLocation = System.Windows.WindowStartupLocation.CenterScreen;
         }

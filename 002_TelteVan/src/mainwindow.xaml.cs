@@ -27,7 +27,7 @@ namespace TelteVan
 
         string str_ApName = "Help Desk";//Important! Can't Modify
         string str_CallTrueColor = "True Color";
-        string filenameInServer = "PELRAVELHelpDesk_update_";
+        string filenamePrefixInServer = "PELRAVELHelpDesk_update_";
         Mutex m_AppActivityMutex;
 
         public MainWindow() {
@@ -55,9 +55,9 @@ namespace TelteVan
             }
 
             //防止重複啟動MSI Help Desk Updater.exe
-            bool mutexOpen = false;
-            m_AppActivityMutex = new Mutex(true, @"Local\" + str_ApName + "_Updater", out mutexOpen);
-            if (mutexOpen == false) {
+            bool createdNew = false;
+            m_AppActivityMutex = new Mutex(true, @"Local\" + str_ApName + "_Updater", out createdNew);
+            if (createdNew == false) {
                 System.Environment.Exit(0);
             }
 
@@ -120,8 +120,7 @@ namespace TelteVan
                     int_NewUpdateVersion = Convert.ToInt32(Microsoft.Win32.Registry.GetValue(@"HKEY_LOCAL_MACHINE\SOFTWARE\Wow6432Node\PELRAVEL\" + str_ApName, "NewVer", "1").ToString());
 
                 for (int i = int_NewUpdateVersion; i < 9999; i++) {//從最新下載機種開始抓,1-9999
-                    string fileNameInServer;
-                    fileNameInServer = filenameInServer + i.ToString("0000") + ".zip";
+                    string fileNameInServer = filenamePrefixInServer + i.ToString("0000") + ".zip";
                     if (FileProcess.CheckToFile(AllFilePath.Http + fileNameInServer, true) == false){
                         //等待2秒,有可能更新過於頻繁而檔案服務器同步處理的速度太慢,導致抓到的檔案不是最新
                         Thread.Sleep(2000);
@@ -148,28 +147,28 @@ namespace TelteVan
 
                 strZipFileName = strZipFileName.Replace("zip", "xml");
                 if (File.Exists(AllFilePath.TempFolderPath(str_ApName) + "\\" + strZipFileName) == true) {
-                    int count = 0;
+                    int section = 0;
                     StreamReader file = new StreamReader(AllFilePath.TempFolderPath(str_ApName) + "\\" + strZipFileName);
                     while (file.Peek() >= 0) {
                         string linestring = file.ReadLine();
-                        string tmp = linestring.Split('=')[0].Trim();
-                        switch (tmp) {
+                        string key = linestring.Split('=')[0].Trim();
+                        switch (key) {
                             case "[UPGRADE_FILE]":
-                                count = 0;
+                                section = 0;
                                 continue;
                             case "[MESSAGE]":
-                                count = 1;
+                                section = 1;
                                 continue;
                             case "[Hotfix]":
-                                count = 2;
+                                section = 2;
                                 continue;
                             case "[HTTP]":
-                                count = 3;
+                                section = 3;
                                 continue;
                             default:
-                                if (count == 0) {
-                                    tmp = linestring.Split('=')[0].Trim();
-                                    switch (tmp) {
+                                if (section == 0) {
+                                    key = linestring.Split('=')[0].Trim();
+                                    switch (key) {
                                         case "Name":
                                             UPGRADE_FILE.Name = linestring.Split(new[] { '=' }, 2)[1].Trim();
                                             continue;
@@ -186,9 +185,9 @@ namespace TelteVan
                                             continue;
 
                                     }
-                                } else if(count == 1){
-                                    tmp = linestring.Split('=')[0].Trim();
-                                    switch (tmp) {
+                                } else if (section == 1){
+                                    key = linestring.Split('=')[0].Trim();
+                                    switch (key) {
                                         case "Content":
                                                 MESSAGE.Content = linestring.Split(new[] { '=' }, 2)[1].Trim();
                                             continue;
@@ -205,9 +204,9 @@ namespace TelteVan
                                             continue;
 
                                     }
-                                } else if (count == 2) {
-                                    tmp = linestring.Split('=')[0].Trim();
-                                    switch (tmp) {
+                                } else if (section == 2) {
+                                    key = linestring.Split('=')[0].Trim();
+                                    switch (key) {
                                         case "Download":
                                             Hotfix.Download = linestring.Split(new[] { '=' }, 2)[1].Trim();
                                             continue;
@@ -224,9 +223,9 @@ namespace TelteVan
                                             continue;
 
                                     }
-                                } else if (count == 3) {
-                                    tmp = linestring.Split('=')[0].Trim();
-                                    switch (tmp) {
+                                } else if (section == 3) {
+                                    key = linestring.Split('=')[0].Trim();
+                                    switch (key) {
                                         case "Address":
                                             HTTP.Address = linestring.Split(new[] { '=' }, 2)[1].Trim();
                                             continue;
@@ -283,10 +282,10 @@ namespace TelteVan
 
                         if (bNew == true) {
                             //顯示新功能訊息
-                            MainDialog DIALOG = new MainDialog();
-                            DIALOG.str_ApName = str_ApName;
-                            DIALOG.ShowDialog();
-                            if (DIALOG.return_value)
+                            MainDialog dialog = new MainDialog();
+                            dialog.str_ApName = str_ApName;
+                            dialog.ShowDialog();
+                            if (dialog.return_value)
                                 System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo("shutdown.exe", "-r -f -t 0") { CreateNoWindow = true });
 
                         }

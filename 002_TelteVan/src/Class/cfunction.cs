@@ -20,7 +20,7 @@ namespace TelteVan.Class
         /// <summary>
         /// Runs the file with the arguments and waits for it to exit.
         /// </summary>
-        public static void ExecuteShellCommand1(string file, string arguments)
+        public static void ExecuteShellCommand(string file, string arguments)
         {
             using (Process process = Process.Start(new ProcessStartInfo(file, arguments) { UseShellExecute = true }))
             {
