@@ -73,7 +73,7 @@ namespace jReminder
             //set language
             if (App.Current.Resources.MergedDictionaries.Count > 0)
             {
-                ResourceDictionary languageResourceDictionary2 = new ResourceDictionary();
+                ResourceDictionary languageResourceDictionary = new ResourceDictionary();
                 try
                 {
                     string culture = "";
@@ -89,7 +89,7 @@ namespace jReminder
                         case "zh-mo":
                         case "zh-cht":
                             {// Traditional Chinese -> zh-TW
-                                languageResourceDictionary2.Source = new Uri("Languages/Resource_zh-TW.xaml", UriKind.Relative);
+                                languageResourceDictionary.Source = new Uri("Languages/Resource_zh-TW.xaml", UriKind.Relative);
                                 break;
                             }
                         case "zh-hans":
@@ -97,7 +97,7 @@ namespace jReminder
                         case "zh-chs":
                         case "zh-sg":
                             {// Simplified Chinese -> zh-CN
-                                languageResourceDictionary2.Source = new Uri("Languages/Resource_zh-CN.xaml", UriKind.Relative);
+                                languageResourceDictionary.Source = new Uri("Languages/Resource_zh-CN.xaml", UriKind.Relative);
                                 break;
                             }
                         default:
@@ -110,112 +110,112 @@ namespace jReminder
                                 {
                                     case "ar":  //Arabic/ar-SA
                                         {
-                                            languageResourceDictionary2.Source = new Uri("Languages/Resource_ar-SA.xaml", UriKind.Relative);
+                                            languageResourceDictionary.Source = new Uri("Languages/Resource_ar-SA.xaml", UriKind.Relative);
                                             break;
                                         }
                                     case "bg":  //Multilingual App Toolkit Editor	Bulgarian/bg-BG
                                         {
-                                            languageResourceDictionary2.Source = new Uri("Languages/Resource_bg-BG.xaml", UriKind.Relative);
+                                            languageResourceDictionary.Source = new Uri("Languages/Resource_bg-BG.xaml", UriKind.Relative);
                                             break;
                                         }
                                     case "cs":  //Multilingual App Toolkit Editor	Czech/cs-CZ
                                         {
-                                            languageResourceDictionary2.Source = new Uri("Languages/Resource_cs-CZ.xaml", UriKind.Relative);
+                                            languageResourceDictionary.Source = new Uri("Languages/Resource_cs-CZ.xaml", UriKind.Relative);
                                             break;
                                         }
-                                    case "da":  //Multilingual App Toolkit Editor	Danish/da-DK
+                                    case "marginAnimation":  //Multilingual App Toolkit Editor	Danish/marginAnimation-DK
                                         {
-                                            languageResourceDictionary2.Source = new Uri("Languages/Resource_da-DK.xaml", UriKind.Relative);
+                                            languageResourceDictionary.Source = new Uri("Languages/Resource_da-DK.xaml", UriKind.Relative);
                                             break;
                                         }
                                     case "de":  //German/de-DE
                                         {
-                                            languageResourceDictionary2.Source = new Uri("Languages/Resource_de-DE.xaml", UriKind.Relative);
+                                            languageResourceDictionary.Source = new Uri("Languages/Resource_de-DE.xaml", UriKind.Relative);
                                             break;
                                         }
                                     case "el":  //Multilingual App Toolkit Editor	Greek/el-GR
                                         {
-                                            languageResourceDictionary2.Source = new Uri("Languages/Resource_el-GR.xaml", UriKind.Relative);
+                                            languageResourceDictionary.Source = new Uri("Languages/Resource_el-GR.xaml", UriKind.Relative);
                                             break;
                                         }
                                     case "en":  //English/en-US
                                         {
-                                            languageResourceDictionary2.Source = new Uri("Languages/Resource_en-US.xaml", UriKind.Relative);
+                                            languageResourceDictionary.Source = new Uri("Languages/Resource_en-US.xaml", UriKind.Relative);
                                             break;
                                         }
                                     case "es":  //Spanish/es-ES
                                         {
-                                            languageResourceDictionary2.Source = new Uri("Languages/Resource_es-ES.xaml", UriKind.Relative);
+                                            languageResourceDictionary.Source = new Uri("Languages/Resource_es-ES.xaml", UriKind.Relative);
                                             break;
                                         }
                                     case "et":  //Multilingual App Toolkit Editor	Estonian/et-EE
                                         {
-                                            languageResourceDictionary2.Source = new Uri("Languages/Resource_et-EE.xaml", UriKind.Relative);
+                                            languageResourceDictionary.Source = new Uri("Languages/Resource_et-EE.xaml", UriKind.Relative);
                                             break;
                                         }
                                     case "fi":  //Multilingual App Toolkit Editor	Finnish/fi-FI
                                         {
-                                            languageResourceDictionary2.Source = new Uri("Languages/Resource_fi-FI.xaml", UriKind.Relative);
+                                            languageResourceDictionary.Source = new Uri("Languages/Resource_fi-FI.xaml", UriKind.Relative);
                                             break;
                                         }
                                     case "fr":  //French/fr-FR
                                         {
-                                            languageResourceDictionary2.Source = new Uri("Languages/Resource_fr-FR.xaml", UriKind.Relative);
+                                            languageResourceDictionary.Source = new Uri("Languages/Resource_fr-FR.xaml", UriKind.Relative);
                                             break;
                                         }
                                     case "he":  //Multilingual App Toolkit Editor	Hebrew/he-IL
                                         {
-                                            languageResourceDictionary2.Source = new Uri("Languages/Resource_he-IL.xaml", UriKind.Relative);
+                                            languageResourceDictionary.Source = new Uri("Languages/Resource_he-IL.xaml", UriKind.Relative);
                                             break;
                                         }
                                     case "hr":  //Multilingual App Toolkit Editor	Croatian/hr-HR
                                         {
-                                            languageResourceDictionary2.Source = new Uri("Languages/Resource_hr-HR.xaml", UriKind.Relative);
+                                            languageResourceDictionary.Source = new Uri("Languages/Resource_hr-HR.xaml", UriKind.Relative);
                                             break;
                                         }
                                     case "hu":  //Multilingual App Toolkit Editor	Hungarian/hu-HU
                                         {
-                                            languageResourceDictionary2.Source = new Uri("Languages/Resource_hu-HU.xaml", UriKind.Relative);
+                                            languageResourceDictionary.Source = new Uri("Languages/Resource_hu-HU.xaml", UriKind.Relative);
                                             break;
                                         }
                                     case "it":  //Multilingual App Toolkit Editor	Italian/it-IT
                                         {
-                                            languageResourceDictionary2.Source = new Uri("Languages/Resource_it-IT.xaml", UriKind.Relative);
+                                            languageResourceDictionary.Source = new Uri("Languages/Resource_it-IT.xaml", UriKind.Relative);
                                             break;
                                         }
                                     case "ja":  //Multilingual App Toolkit Editor	Japanese/ja-JP
                                         {
-                                            languageResourceDictionary2.Source = new Uri("Languages/Resource_ja-JP.xaml", UriKind.Relative);
+                                            languageResourceDictionary.Source = new Uri("Languages/Resource_ja-JP.xaml", UriKind.Relative);
                                             break;
                                         }
                                     case "ko":  //Multilingual App Toolkit Editor	Korean/ko-KR
                                         {
-                                            languageResourceDictionary2.Source = new Uri("Languages/Resource_ko-KR.xaml", UriKind.Relative);
+                                            languageResourceDictionary.Source = new Uri("Languages/Resource_ko-KR.xaml", UriKind.Relative);
                                             break;
                                         }
                                     case "lt":  //Multilingual App Toolkit Editor	Lithuanian/lt-LT
                                         {
-                                            languageResourceDictionary2.Source = new Uri("Languages/Resource_lt-LT.xaml", UriKind.Relative);
+                                            languageResourceDictionary.Source = new Uri("Languages/Resource_lt-LT.xaml", UriKind.Relative);
                                             break;
                                         }
                                     case "lv":
                                         {
-                                            languageResourceDictionary2.Source = new Uri("Languages/Resource_lv-LV.xaml", UriKind.Relative);
+                                            languageResourceDictionary.Source = new Uri("Languages/Resource_lv-LV.xaml", UriKind.Relative);
                                             break;
                                         }
                                     case "nb":  //Multilingual App Toolkit Editor	Norwegian/nb-NO
                                         {
-                                            languageResourceDictionary2.Source = new Uri("Languages/Resource_nb-NO.xaml", UriKind.Relative);
+                                            languageResourceDictionary.Source = new Uri("Languages/Resource_nb-NO.xaml", UriKind.Relative);
                                             break;
                                         }
                                     case "nl":  //Multilingual App Toolkit Editor	Dutch/nl-NL
                                         {
-                                            languageResourceDictionary2.Source = new Uri("Languages/Resource_nl-NL.xaml", UriKind.Relative);
+                                            languageResourceDictionary.Source = new Uri("Languages/Resource_nl-NL.xaml", UriKind.Relative);
                                             break;
                                         }
                                     case "pl":  //Multilingual App Toolkit Editor	Polish/pl-PL
                                         {
-                                            languageResourceDictionary2.Source = new Uri("Languages/Resource_pl-PL.xaml", UriKind.Relative);
+                                            languageResourceDictionary.Source = new Uri("Languages/Resource_pl-PL.xaml", UriKind.Relative);
                                             break;
                                         }
                                     case "pt":
@@ -223,61 +223,61 @@ namespace jReminder
                                             // A bare "pt" culture has no second part and takes pt-PT.
                                             if (lang.Length > 1 && lang[1] == "br")
                                             {//Multilingual App Toolkit Editor	Portuguese/pt-BR
-                                                languageResourceDictionary2.Source = new Uri("Languages/Resource_pt-BR.xaml", UriKind.Relative);
+                                                languageResourceDictionary.Source = new Uri("Languages/Resource_pt-BR.xaml", UriKind.Relative);
                                             }
                                             else //Multilingual App Toolkit Editor	Portuguese/pt-PT
-                                                languageResourceDictionary2.Source = new Uri("Languages/Resource_pt-PT.xaml", UriKind.Relative);
+                                                languageResourceDictionary.Source = new Uri("Languages/Resource_pt-PT.xaml", UriKind.Relative);
                                             break;
                                         }
                                     case "ro":  //Multilingual App Toolkit Editor	Romanian/ro-RO
                                         {
-                                            languageResourceDictionary2.Source = new Uri("Languages/Resource_ro-RO.xaml", UriKind.Relative);
+                                            languageResourceDictionary.Source = new Uri("Languages/Resource_ro-RO.xaml", UriKind.Relative);
                                             break;
                                         }
                                     case "ru":  //Multilingual App Toolkit Editor	Russian/ru-RU
                                         {
-                                            languageResourceDictionary2.Source = new Uri("Languages/Resource_ru-RU.xaml", UriKind.Relative);
+                                            languageResourceDictionary.Source = new Uri("Languages/Resource_ru-RU.xaml", UriKind.Relative);
                                             break;
                                         }
                                     case "sk":  //Multilingual App Toolkit Editor	Slovak/sk-SK
                                         {
-                                            languageResourceDictionary2.Source = new Uri("Languages/Resource_sk-SK.xaml", UriKind.Relative);
+                                            languageResourceDictionary.Source = new Uri("Languages/Resource_sk-SK.xaml", UriKind.Relative);
                                             break;
                                         }
                                     case "sl":  //Multilingual App Toolkit Editor	Slovenian/sl-SI
                                         {
-                                            languageResourceDictionary2.Source = new Uri("Languages/Resource_sl-SI.xaml", UriKind.Relative);
+                                            languageResourceDictionary.Source = new Uri("Languages/Resource_sl-SI.xaml", UriKind.Relative);
                                             break;
                                         }
                                     case "sr":  //Serbian/sr-Latn-CS
                                         {
-                                            languageResourceDictionary2.Source = new Uri("Languages/Resource_sr-Latn-CS.xaml", UriKind.Relative);
+                                            languageResourceDictionary.Source = new Uri("Languages/Resource_sr-Latn-CS.xaml", UriKind.Relative);
                                             break;
                                         }
                                     case "sv":  //Multilingual App Toolkit Editor	Swedish/sv-SE
                                         {
-                                            languageResourceDictionary2.Source = new Uri("Languages/Resource_sv-SE.xaml", UriKind.Relative);
+                                            languageResourceDictionary.Source = new Uri("Languages/Resource_sv-SE.xaml", UriKind.Relative);
                                             break;
                                         }
                                     case "th":  //Multilingual App Toolkit Editor	Thai/th-TH
                                         {
-                                            languageResourceDictionary2.Source = new Uri("Languages/Resource_th-TH.xaml", UriKind.Relative);
+                                            languageResourceDictionary.Source = new Uri("Languages/Resource_th-TH.xaml", UriKind.Relative);
                                             break;
                                         }
                                     case "tr":  //Multilingual App Toolkit Editor	Turkish/tr-TR
                                         {
-                                            languageResourceDictionary2.Source = new Uri("Languages/Resource_tr-TR.xaml", UriKind.Relative);
+                                            languageResourceDictionary.Source = new Uri("Languages/Resource_tr-TR.xaml", UriKind.Relative);
                                             break;
                                         }
                                     case "uk":  //Multilingual App Toolkit Editor	Ukrainian/uk-UA
                                         {
-                                            languageResourceDictionary2.Source = new Uri("Languages/Resource_uk-UA.xaml", UriKind.Relative);
+                                            languageResourceDictionary.Source = new Uri("Languages/Resource_uk-UA.xaml", UriKind.Relative);
                                             break;
                                         }
 
                                     default:
                                         {
-                                            languageResourceDictionary2.Source = new Uri("Languages/Resource_en-US.xaml", UriKind.Relative);
+                                            languageResourceDictionary.Source = new Uri("Languages/Resource_en-US.xaml", UriKind.Relative);
                                             break;
                                         }
                                 }
@@ -290,7 +290,7 @@ namespace jReminder
                     // over the language strings, because later merged dictionaries take
                     // precedence.
                     App.Current.Resources.MergedDictionaries[0].Clear();
-                    App.Current.Resources.MergedDictionaries.Insert(0, languageResourceDictionary2);
+                    App.Current.Resources.MergedDictionaries.Insert(0, languageResourceDictionary);
                 }
                 catch (Exception)
                 {
@@ -300,14 +300,14 @@ namespace jReminder
             // The BIOS key is opened for writing. If it cannot be opened, OpenSubKey returns null
             // and the GetValue call below throws out of the constructor.
             subkey = @"HARDWARE\DESCRIPTION\System\BIOS";
-            RegistryKey baseKey1 = Microsoft.Win32.Registry.LocalMachine;
-            baseKey1 = baseKey1.OpenSubKey(subkey, true);
-            if (baseKey1.GetValue("SystemProductName") != null)
+            RegistryKey biosKey = Microsoft.Win32.Registry.LocalMachine;
+            biosKey = biosKey.OpenSubKey(subkey, true);
+            if (biosKey.GetValue("SystemProductName") != null)
             {
-                system_product_name = baseKey1.GetValue("SystemProductName").ToString();
+                system_product_name = biosKey.GetValue("SystemProductName").ToString();
                 if (App.Current.Resources.MergedDictionaries.Count > 0)
                 {
-                    ResourceDictionary languageResourceDictionary2 = new ResourceDictionary();
+                    ResourceDictionary themeResourceDictionary = new ResourceDictionary();
                     try
                     {
                         // Remove(1) keeps only the first character, so a model starting with "g"
@@ -317,7 +317,7 @@ namespace jReminder
                         {
                             case "g":
                                 {// gaming
-                                    languageResourceDictionary2.Source = new Uri("Resources/Resource_gaming.xaml", UriKind.Relative);
+                                    themeResourceDictionary.Source = new Uri("Resources/Resource_gaming.xaml", UriKind.Relative);
                                     break;
                                 }
                             case "v":
@@ -332,20 +332,20 @@ namespace jReminder
                                         && (split_system_product_name[1].Remove(1) == "w"))
                                     {//virtual workstation
                                         //“workstation”
-                                        languageResourceDictionary2.Source = new Uri("Resources/Resource_general.xaml", UriKind.Relative);
+                                        themeResourceDictionary.Source = new Uri("Resources/Resource_general.xaml", UriKind.Relative);
                                         break;
                                     }
                                     else
                                     {//virtual gaming
                                         //“hybrid”
                                         //“general notebook”
-                                        languageResourceDictionary2.Source = new Uri("Resources/Resource_gaming.xaml", UriKind.Relative);
+                                        themeResourceDictionary.Source = new Uri("Resources/Resource_gaming.xaml", UriKind.Relative);
                                         break;
                                     }
                                 }
                             default:
                                 {
-                                    languageResourceDictionary2.Source = new Uri("Resources/Resource_general.xaml", UriKind.Relative);
+                                    themeResourceDictionary.Source = new Uri("Resources/Resource_general.xaml", UriKind.Relative);
                                     break;
                                 }
                         }
@@ -356,7 +356,7 @@ namespace jReminder
                         // The new dictionary is inserted at index 2 and the cleared one shifts to
                         // index 3. Its keys take precedence because later dictionaries win, and
                         // the cleared one holds nothing.
-                        App.Current.Resources.MergedDictionaries.Insert(2, languageResourceDictionary2);
+                        App.Current.Resources.MergedDictionaries.Insert(2, themeResourceDictionary);
                     }
                     catch
                     {
@@ -580,19 +580,19 @@ namespace jReminder
                                 Match m = reg.Match(pos.GetTextInRun(LogicalDirection.Forward));
                                 // If a run has no match, Index and Length are 0, so the range is
                                 // empty and colouring it changes nothing.
-                                TextRange mtr = new TextRange(pos.GetPositionAtOffset(m.Index, LogicalDirection.Forward), pos.GetPositionAtOffset(m.Index + m.Length, LogicalDirection.Backward));
+                                TextRange matchRange = new TextRange(pos.GetPositionAtOffset(m.Index, LogicalDirection.Forward), pos.GetPositionAtOffset(m.Index + m.Length, LogicalDirection.Backward));
                                 // The colour follows the theme: blue for the general theme, red
                                 // when the model is a gaming one.
                                 if (applyDefaultUI)
                                 {
-                                    mtr.ApplyPropertyValue(TextElement.ForegroundProperty, new SolidColorBrush(Color.FromRgb(0, 164, 255)));//Blue （0,164,255）
+                                    matchRange.ApplyPropertyValue(TextElement.ForegroundProperty, new SolidColorBrush(Color.FromRgb(0, 164, 255)));//Blue （0,164,255）
                                 }
                                 else
                                 {
-                                    mtr.ApplyPropertyValue(TextElement.ForegroundProperty, new SolidColorBrush(Color.FromRgb(226, 0, 18)));//Red
+                                    matchRange.ApplyPropertyValue(TextElement.ForegroundProperty, new SolidColorBrush(Color.FromRgb(226, 0, 18)));//Red
                                 }
 
-                                pos = mtr.End;
+                                pos = matchRange.End;
                             }
                             pos = pos.GetNextContextPosition(LogicalDirection.Forward);
                         }
@@ -620,23 +620,23 @@ namespace jReminder
             {
                 subkey = @"SOFTWARE\PELRAVEL Remind Manager";
             }
-            RegistryKey baseKey1 = Microsoft.Win32.Registry.LocalMachine;
+            RegistryKey remindManagerKey = Microsoft.Win32.Registry.LocalMachine;
             // If the key is missing, OpenSubKey returns null and GetValue throws. The key is
             // assumed to be created at install.
-            baseKey1 = baseKey1.OpenSubKey(subkey, true);
+            remindManagerKey = remindManagerKey.OpenSubKey(subkey, true);
 
-            if (baseKey1.GetValue("unReminderUI") != null)
+            if (remindManagerKey.GetValue("unReminderUI") != null)
             {
                 // Only the exact string "True" counts as opted out. "true" or any other value
                 // keeps the reminder on.
-                if (("True" == baseKey1.GetValue("unReminderUI").ToString()))
+                if (("True" == remindManagerKey.GetValue("unReminderUI").ToString()))
                 {
-                    baseKey1.Close();
+                    remindManagerKey.Close();
                     return true;
                 }
                 else
                 {
-                    baseKey1.Close();
+                    remindManagerKey.Close();
                     return false;
                 }
             }
@@ -667,27 +667,27 @@ namespace jReminder
         // *****************************************************************************
         private void CheckModelToApplyUI()
         {
-            RegistryKey m_baseKeyTemp = Microsoft.Win32.Registry.LocalMachine;
+            RegistryKey biosKey = Microsoft.Win32.Registry.LocalMachine;
             subkey = @"HARDWARE\DESCRIPTION\SYSTEM\BIOS";
 
-            m_baseKeyTemp = m_baseKeyTemp.OpenSubKey(subkey, true);
-            if (m_baseKeyTemp != null)
+            biosKey = biosKey.OpenSubKey(subkey, true);
+            if (biosKey != null)
             {
-                if (m_baseKeyTemp.GetValue("SystemProductName") != null)
+                if (biosKey.GetValue("SystemProductName") != null)
                 {
                     try
                     {
                         // Models starting with "g" or "v" turn off the default blue look. This
                         // follows the same first-letter rule as the theme choice in the
                         // constructor.
-                        string model = m_baseKeyTemp.GetValue("SystemProductName").ToString().ToLower().Remove(1);
+                        string model = biosKey.GetValue("SystemProductName").ToString().ToLower().Remove(1);
                         if ((model == "g") ||
                             (model == "v"))
                         {
                             applyDefaultUI = false;
                         }
 
-                        m_baseKeyTemp.Close();
+                        biosKey.Close();
                     }
                     catch
                     {
@@ -723,7 +723,7 @@ namespace jReminder
         //False: is firstlauch
         private bool checkReg()
         {
-            RegistryKey baseKey1 = Microsoft.Win32.Registry.LocalMachine;
+            RegistryKey remindManagerKey = Microsoft.Win32.Registry.LocalMachine;
             if (Is64Bit())
             {
                 subkey = @"SOFTWARE\Wow6432Node\PELRAVEL Remind Manager";
@@ -732,19 +732,19 @@ namespace jReminder
             {
                 subkey = @"SOFTWARE\PELRAVEL Remind Manager";
             }
-            baseKey1 = baseKey1.OpenSubKey(subkey, true);
-            if (baseKey1 != null)
+            remindManagerKey = remindManagerKey.OpenSubKey(subkey, true);
+            if (remindManagerKey != null)
             {
                 // True is returned only when the key exists and has no BootTime; a missing key
                 // also returns false.
-                if (baseKey1.GetValue("BootTime") == null)
+                if (remindManagerKey.GetValue("BootTime") == null)
                 {
-                    baseKey1.Close();
+                    remindManagerKey.Close();
                     return true;
                 }
                 else
                 {
-                    baseKey1.Close();
+                    remindManagerKey.Close();
                     return false;
                 }
             }
@@ -758,7 +758,7 @@ namespace jReminder
         /// </summary>
         private void createReg()
         {
-            RegistryKey baseKey2 = Microsoft.Win32.Registry.LocalMachine;
+            RegistryKey remindManagerKey = Microsoft.Win32.Registry.LocalMachine;
             RegistryKey newBaseKey = Microsoft.Win32.Registry.LocalMachine;
             string bootTime;
             // The en-US culture keeps the yyyyMMdd digits Gregorian whatever the user's locale is.
@@ -767,20 +767,20 @@ namespace jReminder
 
             // This uses whatever subkey was last assigned, so checkReg or another registry reader
             // must run first to point it at the Remind Manager key.
-            baseKey2 = baseKey2.OpenSubKey(subkey, true);
-            if (baseKey2 != null)
+            remindManagerKey = remindManagerKey.OpenSubKey(subkey, true);
+            if (remindManagerKey != null)
             {
-                if (baseKey2.GetValue("BootTime") == null)
+                if (remindManagerKey.GetValue("BootTime") == null)
                 {
                     // BootTime is written only once Windows setup reports IMAGE_STATE_COMPLETE, so
                     // a run during imaging leaves it unset and the next run tries again.
                     if (Microsoft.Win32.Registry.GetValue(@"HKEY_LOCAL_MACHINE\SOFTWARE\Microsoft\Windows\CurrentVersion\Setup\State", "ImageState", "").ToString() == "IMAGE_STATE_COMPLETE")
                     {
-                        baseKey2.SetValue("BootTime", bootTime);
+                        remindManagerKey.SetValue("BootTime", bootTime);
 
                     }
                 }
-                baseKey2.Close();
+                remindManagerKey.Close();
             }
             else
             {
@@ -888,12 +888,12 @@ namespace jReminder
         {
             if (msg == WM_CLOSE)
             {
-                int params1 = wParam.ToInt32();
-                int params2 = lParam.ToInt32();
+                int wParamValue = wParam.ToInt32();
+                int lParamValue = lParam.ToInt32();
                 // A WM_CLOSE only starts the uninstall when wParam is 30 and lParam is 31; any
                 // other WM_CLOSE passes through without being marked handled, so the window still
                 // closes the normal way.
-                if ((30 == params1) && (31 == params2))
+                if ((30 == wParamValue) && (31 == lParamValue))
                 {
                     // The tray icon is disposed first so it does not stay in the notification area
                     // after the uninstaller removes the files.
@@ -976,15 +976,15 @@ namespace jReminder
             {//notice
                 MainViewbox.Margin = new Thickness(0, 0, -330, screenheight_window - window_workarea_height);//notice 4k
             }
-            // r compares device pixels with WPF units. At 3840 wide and 200% scaling, r =
+            // ratio_width compares device pixels with WPF units. At 3840 wide and 200% scaling, it is
             // 3840/1920 = 2 and width = 330*(3840/1920)/2 = 330, so the panel keeps the same
             // physical share of the screen as it has at 1920x1080.
-            double r = screenWidth_forms / screenWidth_window;
-            double r2 = screenheight_forms / screenheight_window;
-            double width = 330 * (screenWidth_forms / 1920) / r;
-            double height = 260 * (screenheight_forms / 1080) / r2;
+            double ratio_width = screenWidth_forms / screenWidth_window;
+            double ratio_height = screenheight_forms / screenheight_window;
+            double width = 330 * (screenWidth_forms / 1920) / ratio_width;
+            double height = 260 * (screenheight_forms / 1080) / ratio_height;
             // begin_margin is worked out the same way but is not applied anywhere.
-            double begin_margin = 435 * (screenheight_forms / 1080) / r2;
+            double begin_margin = 435 * (screenheight_forms / 1080) / ratio_height;
             reminder_AppBarInfo = new AppBarInfo();
             // If no system taskbar is found the process exits. The throw after Environment.Exit is
             // never reached.
@@ -1032,13 +1032,13 @@ namespace jReminder
         /// </summary>
         private void StartStoryboard()
         {
-            ThicknessAnimation da = new ThicknessAnimation();
-            da.From = MainViewbox.Margin;
+            ThicknessAnimation marginAnimation = new ThicknessAnimation();
+            marginAnimation.From = MainViewbox.Margin;
             // The slide ends 40 units from the right edge. It keeps the bottom offset so the panel
             // stays above the taskbar.
-            da.To = new Thickness(0, 0, 40, MainViewbox.Margin.Bottom); ;
-            da.Duration = TimeSpan.FromSeconds(2);
-            MainViewbox.BeginAnimation(Viewbox.MarginProperty, da);
+            marginAnimation.To = new Thickness(0, 0, 40, MainViewbox.Margin.Bottom);
+            marginAnimation.Duration = TimeSpan.FromSeconds(2);
+            MainViewbox.BeginAnimation(Viewbox.MarginProperty, marginAnimation);
         }
 
         private bool Is64Bit()
@@ -1121,10 +1121,10 @@ namespace jReminder
             {
                 p.Start();
             }
-            catch (System.Exception ee)
+            catch (System.Exception ex)
             {
 
-                MessageBox.Show(Convert.ToString(ee));
+                MessageBox.Show(Convert.ToString(ex));
 
             }
 
@@ -1144,10 +1144,10 @@ namespace jReminder
             {
                 p.Start();
             }
-            catch (System.Exception ee)
+            catch (System.Exception ex)
             {
 
-                MessageBox.Show(Convert.ToString(ee));
+                MessageBox.Show(Convert.ToString(ex));
 
             }
 
@@ -1257,7 +1257,7 @@ namespace jReminder
         //OEM_First_Launch
         private void setHiddenReg()
         {
-            RegistryKey baseKey1 = Microsoft.Win32.Registry.LocalMachine;
+            RegistryKey remindManagerKey = Microsoft.Win32.Registry.LocalMachine;
 
             if (Is64Bit())
             {
@@ -1267,29 +1267,29 @@ namespace jReminder
             {
                 subkey = @"SOFTWARE\PELRAVEL Remind Manager";
             }
-            baseKey1 = baseKey1.OpenSubKey(subkey, true);
+            remindManagerKey = remindManagerKey.OpenSubKey(subkey, true);
 
-            if (baseKey1 != null)
+            if (remindManagerKey != null)
             {
                 // unReminderUI is set only when the value already exists, so a key without that
                 // value is never opted out here.
-                if (baseKey1.GetValue("unReminderUI") != null)
+                if (remindManagerKey.GetValue("unReminderUI") != null)
                 {
-                    baseKey1.SetValue("unReminderUI", "True");
+                    remindManagerKey.SetValue("unReminderUI", "True");
                     string firstLaunch = "";
                     string remindAgain = "";
                     string registerSuccess = "";
-                    if (baseKey1.GetValue("FirstLaunch") != null)
+                    if (remindManagerKey.GetValue("FirstLaunch") != null)
                     {
-                        firstLaunch = baseKey1.GetValue("FirstLaunch").ToString();
+                        firstLaunch = remindManagerKey.GetValue("FirstLaunch").ToString();
                     }
-                    if (baseKey1.GetValue("Remind7DaysLater") != null)
+                    if (remindManagerKey.GetValue("Remind7DaysLater") != null)
                     {
-                        remindAgain = baseKey1.GetValue("Remind7DaysLater").ToString();
+                        remindAgain = remindManagerKey.GetValue("Remind7DaysLater").ToString();
                     }
-                    if (baseKey1.GetValue("registerSuccess") != null)
+                    if (remindManagerKey.GetValue("registerSuccess") != null)
                     {
-                        registerSuccess = baseKey1.GetValue("registerSuccess").ToString();
+                        registerSuccess = remindManagerKey.GetValue("registerSuccess").ToString();
                     }
                     // When the user has opted out and registration is done or declined, the
                     // sign-in task is deleted so this program no longer starts.
@@ -1297,21 +1297,21 @@ namespace jReminder
                     {
                         DeleteTaskSchedule();
                         //Hidden registry
-                        baseKey1.Close();
+                        remindManagerKey.Close();
                         return;
                     }
 
                     // The same applies when the register prompt was turned off and registration
                     // succeeded.
-                    if ((baseKey1.GetValue("unRegisterUI") != null) && ("True" == baseKey1.GetValue("unRegisterUI").ToString()) && ("True" == registerSuccess))
+                    if ((remindManagerKey.GetValue("unRegisterUI") != null) && ("True" == remindManagerKey.GetValue("unRegisterUI").ToString()) && ("True" == registerSuccess))
                     {
                         DeleteTaskSchedule();
                         //Hidden registry
-                        baseKey1.Close();
+                        remindManagerKey.Close();
                         return;
                     }
                 }
-                baseKey1.Close();
+                remindManagerKey.Close();
             }
         }
         #endregion HaveBurnRecovery
