@@ -291,7 +291,7 @@ namespace Notice
 
                 //set check period
                 new General.ConfigSettings(); // a new profile gets the Notice key with its defaults
-                int period = 65535;
+                int period = (int)General.ConfigSettings.CheckingPeriod.Never;
 
                 if (Environment.Is64BitOperatingSystem)
                 {
@@ -302,7 +302,7 @@ namespace Notice
                 // per process. Running it again would append Wow6432Node and the subkeys a second
                 // time.
                 reg_key_software += @"\PELRAVEL\" + General.Constants.__WINDOW_TITLE_OF_HELP_DESK__ + @"\" + General.Constants.__REG_SUBKEY_NOTICE__;
-                period = Convert.ToInt32((Registry.GetValue(reg_key_software, General.Constants.__REG_KEYNAME_NOTICE_PERIOD__, 65535) ?? 65535).ToString());
+                period = Convert.ToInt32((Registry.GetValue(reg_key_software, General.Constants.__REG_KEYNAME_NOTICE_PERIOD__, (int)General.ConfigSettings.CheckingPeriod.Never) ?? (int)General.ConfigSettings.CheckingPeriod.Never).ToString());
 
                 // Keeps only the region part, lowercased, for the lang field. For example, "zh-tw"
                 // gives "tw", "en-us" gives "us" and "zh-hant-tw" gives "tw".
@@ -315,7 +315,7 @@ namespace Notice
 
                 // 65535 is both the default and the "off" value. When the period key is missing,
                 // neither news nor FAQ is fetched.
-                if (period != 65535)
+                if (period != (int)General.ConfigSettings.CheckingPeriod.Never)
                 {
                     //check News
                     try
@@ -352,9 +352,9 @@ namespace Notice
                             }
                         }
                     }
-					catch (Exception errA) 
+					catch (Exception ex) 
                     {
-                        General.Helpers.Log("Notice News Error: " + errA.Message);
+                        General.Helpers.Log("Notice News Error: " + ex.Message);
                     }
 
                     //check FAQs
@@ -375,9 +375,9 @@ namespace Notice
 	                        }
 	                    }
 				    }
-                    catch (Exception errB)
+                    catch (Exception ex)
                     {
-                        General.Helpers.Log("Notice FAQ Error: " + errB.Message);
+                        General.Helpers.Log("Notice FAQ Error: " + ex.Message);
                     }
                 }
 
@@ -459,14 +459,14 @@ namespace Notice
 		    double screenHeightPix = System.Windows.Forms.Screen.PrimaryScreen.Bounds.Height;
 		    double screenWidthDPI = SystemParameters.PrimaryScreenWidth;
 		    double screenHeightDPI = SystemParameters.PrimaryScreenHeight;
-            double taskbarHeight = SystemParameters.WorkArea.Height;
+            double workAreaHeight = SystemParameters.WorkArea.Height;
 
             // The difference between the screen height and the work-area height is the taskbar.
             // Using it as the bottom margin lifts the panel above the taskbar. When they are
             // equal, the XAML margin stays.
-            if (taskbarHeight != screenHeightDPI)
+            if (workAreaHeight != screenHeightDPI)
             {
-                MainViewbox.Margin = new Thickness(0,0,-340,screenHeightDPI - taskbarHeight);
+                MainViewbox.Margin = new Thickness(0,0,-340,screenHeightDPI - workAreaHeight);
             }
 		    double DPIwidthScaleNumber = screenWidthPix / screenWidthDPI;
 		    double DPIheightScaleNumber = screenHeightPix / screenHeightDPI;
@@ -489,13 +489,13 @@ namespace Notice
 
         private void StartStoryboard()
         {
-            ThicknessAnimation Animat = new ThicknessAnimation();
-            Animat.From = MainViewbox.Margin;
+            ThicknessAnimation marginAnimation = new ThicknessAnimation();
+            marginAnimation.From = MainViewbox.Margin;
             // Slides in from the off-screen right margin of -340 to 40 from the edge, keeping the
             // bottom margin set in SizeChange.
-            Animat.To = new Thickness(0, 0, 40, MainViewbox.Margin.Bottom);
-            Animat.Duration = TimeSpan.FromSeconds(2);
-            MainViewbox.BeginAnimation(Viewbox.MarginProperty, Animat);
+            marginAnimation.To = new Thickness(0, 0, 40, MainViewbox.Margin.Bottom);
+            marginAnimation.Duration = TimeSpan.FromSeconds(2);
+            MainViewbox.BeginAnimation(Viewbox.MarginProperty, marginAnimation);
         }
 
         /// <summary>
@@ -602,21 +602,21 @@ namespace Notice
                     // The list is taken as newest-first. Only the first item decides whether
                     // anything is new, and the loop stops at the first item that is not newer or
                     // not from the current local year.
-                    DateTime modelDateTime = Convert.ToDateTime(array_News[0].Value<string>("publishdate"));
-                    if (modelDateTime > lastUpdate)
+                    DateTime publishDate = Convert.ToDateTime(array_News[0].Value<string>("publishdate"));
+                    if (publishDate > lastUpdate)
                     {
-                        foreach (JObject newsitem in array_News)
+                        foreach (JObject jsonItem in array_News)
                         {
-                            modelDateTime = Convert.ToDateTime(newsitem.Value<string>("publishdate"));
+                            publishDate = Convert.ToDateTime(jsonItem.Value<string>("publishdate"));
 
-                            if (modelDateTime <= lastUpdate) break;
-                            if ((modelDateTime.Year != DateTime.Now.Year)) break;
+                            if (publishDate <= lastUpdate) break;
+                            if ((publishDate.Year != DateTime.Now.Year)) break;
                             UC_NewsItem newsItem = new UC_NewsItem();
                             newsItem.txt_News_title.MouseLeftButtonUp += txt_MouseLeftButtonUp;
-                            newsItem.img = newsitem.Value<string>("img");
-                            newsItem.uri = newsitem.Value<string>("url");
-                            newsItem.title = ReplaceErrorString(newsitem.Value<string>("title"));
-                            newsItem.index = Convert.ToInt32(newsitem.Value<string>("UniqueId"));
+                            newsItem.img = jsonItem.Value<string>("img");
+                            newsItem.uri = jsonItem.Value<string>("url");
+                            newsItem.title = ReplaceErrorString(jsonItem.Value<string>("title"));
+                            newsItem.index = Convert.ToInt32(jsonItem.Value<string>("UniqueId"));
                             newsItem.isChinese = bool_IsChinese;
                             pan_flow.Children.Add(newsItem);
 
@@ -652,16 +652,16 @@ namespace Notice
                 if (array_FAQ.Count > 0)
                 {
                     int int_count = array_FAQ.Count;
-                    DateTime modelDateTime = Convert.ToDateTime(array_FAQ[0].Value<string>("publishdate"));
+                    DateTime publishDate = Convert.ToDateTime(array_FAQ[0].Value<string>("publishdate"));
                     // The newest FAQ must be more than one day past the stored day. Trimming below
                     // then keeps every item after the stored day.
-                    if (modelDateTime > lastUpdate.AddDays(1))
+                    if (publishDate > lastUpdate.AddDays(1))
                     {
                         foreach (JToken curToken in array_FAQ)
                         {
-                            JObject newsitem = (JObject)curToken;
-                            modelDateTime = Convert.ToDateTime(newsitem.Value<string>("publishdate"));
-                            if (modelDateTime <= lastUpdate)
+                            JObject jsonItem = (JObject)curToken;
+                            publishDate = Convert.ToDateTime(jsonItem.Value<string>("publishdate"));
+                            if (publishDate <= lastUpdate)
                             {
                                 for (int j = 0; j < int_count - int_Remove_index; j++)
                                 {
@@ -690,15 +690,15 @@ namespace Notice
             }
         }
 
-        private void GetFAQ(string modle_result, string common_result)
+        private void GetFAQ(string model_result, string common_result)
         {
-            JArray modle_array_FAQ = new JArray();
+            JArray model_array_FAQ = new JArray();
             JArray common_array_FAQ = new JArray();
             try
             {
                 // A reply that is not a JSON array, such as "Empty result.", leaves the list
                 // empty.
-                modle_array_FAQ = JsonConvert.DeserializeObject<JArray>(modle_result);
+                model_array_FAQ = JsonConvert.DeserializeObject<JArray>(model_result);
             }
             catch { }
             try
@@ -714,35 +714,35 @@ namespace Notice
                 array_FAQ = new JArray();
             }
 
-            if (modle_array_FAQ.Count > 0 && common_array_FAQ.Count == 0)
+            if (model_array_FAQ.Count > 0 && common_array_FAQ.Count == 0)
             {
-                array_FAQ = modle_array_FAQ;
+                array_FAQ = model_array_FAQ;
             }
-            else if (modle_array_FAQ.Count == 0 && common_array_FAQ.Count > 0)
+            else if (model_array_FAQ.Count == 0 && common_array_FAQ.Count > 0)
             {
                 array_FAQ = common_array_FAQ;
             }
-            else if (modle_array_FAQ.Count > 0 && common_array_FAQ.Count > 0)
+            else if (model_array_FAQ.Count > 0 && common_array_FAQ.Count > 0)
             {
                 // Merges two newest-first lists into one newest-first list, taking the newer head
                 // each time; ties go to the common list. The loop runs exactly once per item, so
                 // both lists are drained. When one list is empty, its head date stays at
                 // str_start_date, so the other list always wins.
-                int array_count = modle_array_FAQ.Count + common_array_FAQ.Count;
+                int array_count = model_array_FAQ.Count + common_array_FAQ.Count;
                 for (int i = 0; i < array_count; i++)
                 {
                     try
                     {
-                        DateTime modle_last = DateTime.ParseExact(str_start_date, @"yyyyMMdd", culture);
+                        DateTime model_last = DateTime.ParseExact(str_start_date, @"yyyyMMdd", culture);
                         DateTime common_last = DateTime.ParseExact(str_start_date, @"yyyyMMdd", culture);
-                        if (modle_array_FAQ.Count != 0)
-                            modle_last = Convert.ToDateTime(modle_array_FAQ[0].Value<string>("publishdate"));
+                        if (model_array_FAQ.Count != 0)
+                            model_last = Convert.ToDateTime(model_array_FAQ[0].Value<string>("publishdate"));
                         if (common_array_FAQ.Count != 0)
                             common_last = Convert.ToDateTime(common_array_FAQ[0].Value<string>("publishdate"));
-                        if (modle_last > common_last)
+                        if (model_last > common_last)
                         {
-                            array_FAQ.Add(modle_array_FAQ[0]);
-                            modle_array_FAQ.RemoveAt(0);
+                            array_FAQ.Add(model_array_FAQ[0]);
+                            model_array_FAQ.RemoveAt(0);
                         }
                         else
                         {
@@ -753,7 +753,7 @@ namespace Notice
                     catch { }
                 }
             }
-            modle_array_FAQ = null;
+            model_array_FAQ = null;
             common_array_FAQ = null;
         }
 
@@ -838,10 +838,10 @@ namespace Notice
             string _product = "";
             try
             {
-                ManagementObjectSearcher objOSDetails = new ManagementObjectSearcher("root\\CIMV2", "SELECT * FROM Win32_ComputerSystemProduct");
-                foreach (ManagementObject diskpart in objOSDetails.Get())
+                ManagementObjectSearcher searcher = new ManagementObjectSearcher("root\\CIMV2", "SELECT * FROM Win32_ComputerSystemProduct");
+                foreach (ManagementObject obj in searcher.Get())
                 {
-                    _product = Convert.ToString(diskpart["Name"]);
+                    _product = Convert.ToString(obj["Name"]);
                     break;
                 }
             }
@@ -855,10 +855,10 @@ namespace Notice
             string[] str_Manuf = new string[] { "pelravel", "micro-star", "micro-star international co., ltd" };
             try
             {
-                ManagementObjectSearcher objOSDetails = new ManagementObjectSearcher("root\\CIMV2", "SELECT * FROM Win32_ComputerSystem");
-                foreach (ManagementObject diskpart in objOSDetails.Get())
+                ManagementObjectSearcher searcher = new ManagementObjectSearcher("root\\CIMV2", "SELECT * FROM Win32_ComputerSystem");
+                foreach (ManagementObject obj in searcher.Get())
                 {
-                    _Manufacturer = Convert.ToString(diskpart["Manufacturer"]);
+                    _Manufacturer = Convert.ToString(obj["Manufacturer"]);
                     break;
                 }
             }
