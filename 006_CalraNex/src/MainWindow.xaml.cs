@@ -71,9 +71,9 @@ namespace CalraNex
             {
                 Helpers.Log("Exists Hotfix in file.");
                 m_iTotalSize = 0;
-                foreach (Driver lDriver in mDataSet.HotfixLst_NeedToBeUpdated)
+                foreach (Driver hotfix in mDataSet.HotfixLst_NeedToBeUpdated)
                 {
-                    m_iTotalSize += lDriver.SizeInt;
+                    m_iTotalSize += hotfix.SizeInt;
                 }
                 StartProgress();
                 return;
@@ -111,8 +111,8 @@ namespace CalraNex
             {
                 m_iInstallCompleteCounter = 0;
 
-                progessbar_item.Maximum = mDataSet.HotfixLst_NeedToBeUpdated.Count;
-                progessbar_item.Value = m_iInstallCompleteCounter;
+                progressbar_item.Maximum = mDataSet.HotfixLst_NeedToBeUpdated.Count;
+                progressbar_item.Value = m_iInstallCompleteCounter;
 
                 m_sFullPathOfTempFolder_Root = SysInfo.GetTempFolderPath(m_iTotalSize);             // Windows temporary folder/PELRAVEL
                 if (String.IsNullOrEmpty(m_sFullPathOfTempFolder_Root))
@@ -126,9 +126,9 @@ namespace CalraNex
                 m_webClient = new System.Net.WebClient();
                 m_webClient.DownloadFileCompleted += client_DownloadFileCompleted;
 
-                System.Net.IWebProxy m_proxy = System.Net.WebRequest.GetSystemWebProxy();
-                m_proxy.Credentials = System.Net.CredentialCache.DefaultNetworkCredentials;
-                m_webClient.Proxy = m_proxy;
+                System.Net.IWebProxy proxy = System.Net.WebRequest.GetSystemWebProxy();
+                proxy.Credentials = System.Net.CredentialCache.DefaultNetworkCredentials;
+                m_webClient.Proxy = proxy;
 
                 StartDownload(mDataSet.HotfixLst_NeedToBeUpdated[m_iProcessingItemIndex]);
 
@@ -190,7 +190,7 @@ namespace CalraNex
         private void IncreaseErrorCountAndSetStatus(Driver CurrDrv)
         {
             m_Hotfix.IncreaseErrorCount(CurrDrv.DisplayVersion);
-            m_Hotfix.SetInstallStatus(CurrDrv.DisplayVersion, 0);
+            m_Hotfix.SetInstallStatus(CurrDrv.DisplayVersion, (int)HotfixHistory.Status.Failed);
         }
 
         private void client_DownloadFileCompleted(object sender, AsyncCompletedEventArgs e) 
@@ -299,14 +299,14 @@ namespace CalraNex
                 {
                     SetCurrentStatusAndSaveUpdateProgress(driver, Driver.ProcessStatus.Unzipping);
 
-                    String sFullPathFile_CurrDrvTempFolder = FileProcess.CombinePath(fullPathOfTempFolder_Root, driver.Name);        // Windows temporary folder/PELRAVEL/Category
-                    if (Directory.Exists(sFullPathFile_CurrDrvTempFolder))
+                    String sFullPath_CurrDrvTempFolder = FileProcess.CombinePath(fullPathOfTempFolder_Root, driver.Name);        // Windows temporary folder/PELRAVEL/Category
+                    if (Directory.Exists(sFullPath_CurrDrvTempFolder))
                     {
                         string sFilename = driver.Link.Remove(0, driver.Link.LastIndexOf('/') + 1);
-                        String sFullPathFile_ToBeUnzipped = FileProcess.CombinePath(sFullPathFile_CurrDrvTempFolder, sFilename);                 //Windows temporary folder/PELRAVEL/Category/XXXXX.exe, Windows temporary folder/PELRAVEL/Category/XXXXX
+                        String sFullPathFile_ToBeUnzipped = FileProcess.CombinePath(sFullPath_CurrDrvTempFolder, sFilename);                 //Windows temporary folder/PELRAVEL/Category/XXXXX.exe, Windows temporary folder/PELRAVEL/Category/XXXXX
                         if (File.Exists(sFullPathFile_ToBeUnzipped))
                         {
-                            String sUnzipPath = sFullPathFile_CurrDrvTempFolder;           // Windows temporary folder/PELRAVEL/Category
+                            String sUnzipPath = sFullPath_CurrDrvTempFolder;           // Windows temporary folder/PELRAVEL/Category
                             try
                             {
                                 using (ZipFile zip = ZipFile.Read(sFullPathFile_ToBeUnzipped))
@@ -359,8 +359,8 @@ namespace CalraNex
             Helpers.Log("Start to install " + driver.DisplayVersion);
             if (driver.CurrentStatus == Driver.ProcessStatus.Unzipped)
             {
-                String sFullPathFile_CurrDrvTempFolder = FileProcess.CombinePath(fullPathOfTempFolder_Root, driver.Name);
-                string sExecWorkingDirectory = sFullPathFile_CurrDrvTempFolder;
+                String sFullPath_CurrDrvTempFolder = FileProcess.CombinePath(fullPathOfTempFolder_Root, driver.Name);
+                string sExecWorkingDirectory = sFullPath_CurrDrvTempFolder;
 
                 string sExecFilename = "setup.exe";
                 string sExecArgument = String.IsNullOrEmpty(driver.Siparam) ? "" : driver.Siparam;
@@ -386,28 +386,28 @@ namespace CalraNex
                 if (sExecFilename.Contains(Path.DirectorySeparatorChar))
                 {
                     // SetupToRun contain ex: Cougar_point_QHZ77\Install\ProSetupI.exe -q
-                    sFullPathFile_CurrDrvTempFolder = Path.Combine(sFullPathFile_CurrDrvTempFolder, sExecFilename.Substring(0, sExecFilename.LastIndexOf(Path.DirectorySeparatorChar) + 1));      // Windows temporary folder/PELRAVEL/Category/XXXX
-                    sExecWorkingDirectory = sFullPathFile_CurrDrvTempFolder;
+                    sFullPath_CurrDrvTempFolder = Path.Combine(sFullPath_CurrDrvTempFolder, sExecFilename.Substring(0, sExecFilename.LastIndexOf(Path.DirectorySeparatorChar) + 1));      // Windows temporary folder/PELRAVEL/Category/XXXX
+                    sExecWorkingDirectory = sFullPath_CurrDrvTempFolder;
                     sExecFilename = sExecFilename.Substring(sExecFilename.LastIndexOf(Path.DirectorySeparatorChar) + 1);
                 }
 
                 bool isTargetExist = false;
                 try
                 {
-                    if (Directory.Exists(sFullPathFile_CurrDrvTempFolder))
+                    if (Directory.Exists(sFullPath_CurrDrvTempFolder))
                     {
-                        string[] files = Directory.GetFiles(sFullPathFile_CurrDrvTempFolder, sExecFilename, SearchOption.TopDirectoryOnly);
+                        string[] files = Directory.GetFiles(sFullPath_CurrDrvTempFolder, sExecFilename, SearchOption.TopDirectoryOnly);
                         if (files != null && files.Length > 0)
                         {
                             isTargetExist = true;
                         }
                         if (!isTargetExist)
                         {
-                            string[] dirs = Directory.GetDirectories(sFullPathFile_CurrDrvTempFolder);
+                            string[] dirs = Directory.GetDirectories(sFullPath_CurrDrvTempFolder);
                             for (int i = 0; i < dirs.Length; i++)
                             {
-                                string[] files1 = Directory.GetFiles(dirs[i], sExecFilename, SearchOption.TopDirectoryOnly);
-                                if (files1 != null && files1.Length > 0)
+                                string[] subDirFiles = Directory.GetFiles(dirs[i], sExecFilename, SearchOption.TopDirectoryOnly);
+                                if (subDirFiles != null && subDirFiles.Length > 0)
                                 {
                                     sExecWorkingDirectory = dirs[i];
                                     isTargetExist = true;
@@ -440,7 +440,7 @@ namespace CalraNex
         private void StartInstallThread(Driver driver, string execWorkingDirectory, string execFilename, string execArgu)
         {
             Helpers.Log("Start installation thread.");
-            Thread InstallThread = new Thread(() =>
+            Thread installThread = new Thread(() =>
             {
                 try
                 {
@@ -465,7 +465,7 @@ namespace CalraNex
                 }
             });
 
-            InstallThread.Start();
+            installThread.Start();
             
             Helpers.ShowDebug("Installing : " + driver.DisplayVersion);
         }
@@ -508,7 +508,7 @@ namespace CalraNex
                 mDataSet.HotfixLst_NeedToBeUpdated[m_iInstallCompleteCounter].InstallStatus = "Succeeded";
                 mDataSet.HotfixLst_NeedToBeUpdated[m_iInstallCompleteCounter].CurrentStatus = Driver.ProcessStatus.InstallationSucceeded;
 
-                m_Hotfix.SetInstallStatus(mDataSet.HotfixLst_NeedToBeUpdated[m_iInstallCompleteCounter].DisplayVersion, 1);
+                m_Hotfix.SetInstallStatus(mDataSet.HotfixLst_NeedToBeUpdated[m_iInstallCompleteCounter].DisplayVersion, (int)HotfixHistory.Status.Succeed);
             }
             else
             {
@@ -547,7 +547,7 @@ namespace CalraNex
             }
 
             m_iInstallCompleteCounter++;
-            progessbar_item.Value = m_iInstallCompleteCounter;
+            progressbar_item.Value = m_iInstallCompleteCounter;
 
             if (m_iInstallCompleteCounter >= mDataSet.HotfixLst_NeedToBeUpdated.Count)            // No waiting for install files
             {
@@ -571,13 +571,13 @@ namespace CalraNex
 
         private void ChangeToSelectedLanguage(String LanguageResourceName)
         {
-            ResourceDictionary Selectedrd = new ResourceDictionary();
+            ResourceDictionary selectedDictionary = new ResourceDictionary();
 
             try
             {
-                Selectedrd.Source = new Uri("Language/" + LanguageResourceName + ".xaml", UriKind.Relative);
+                selectedDictionary.Source = new Uri("Language/" + LanguageResourceName + ".xaml", UriKind.Relative);
                 Application.Current.Resources.MergedDictionaries[0].Clear();
-                Application.Current.Resources.MergedDictionaries.Insert(0, Selectedrd);
+                Application.Current.Resources.MergedDictionaries.Insert(0, selectedDictionary);
 
             }
             catch
@@ -597,7 +597,7 @@ namespace CalraNex
 
             if (actualheight != screenheight)// if taskbar visible
             {
-                MainViewbox.Margin = new Thickness(0, 0, 40, screenheight - actualheight); ;
+                MainViewbox.Margin = new Thickness(0, 0, 40, screenheight - actualheight);
             }
 
             double ScaleWidth = width / screenwidth;//award for auto fit systemparameter width(low resoulution)
