@@ -19,7 +19,6 @@ namespace SytaRa
             {
                 var executingAssembly = Assembly.GetEntryAssembly();
                 var resourceName = string.Format("{0}.Dll.{1}.dll", executingAssembly.EntryPoint.DeclaringType.Namespace, new AssemblyName(args.Name).Name);
-                var assemblyNames = Assembly.GetExecutingAssembly().GetManifestResourceNames();
                 try
                 {
                     using (Stream resource = Assembly.GetExecutingAssembly().GetManifestResourceStream(resourceName))

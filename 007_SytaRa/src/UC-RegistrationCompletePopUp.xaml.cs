@@ -49,12 +49,12 @@ namespace SytaRa
                         this.IsVisibleChanged -= UC_RegisterationCompletePopUp_IsVisibleChanged;
 
                         this.Visibility = System.Windows.Visibility.Collapsed;
-                        System.Windows.Controls.UserControl ucReminder = ((System.Windows.Controls.UserControl)System.Windows.Window.GetWindow(this).FindName("uc_mainwindow_register_completed"));
+                        System.Windows.Controls.UserControl ucCompleted = ((System.Windows.Controls.UserControl)System.Windows.Window.GetWindow(this).FindName("uc_mainwindow_register_completed"));
                         // The completed screen is shown only if it is Hidden; a Collapsed or
                         // already Visible screen is left alone.
-                        if (ucReminder.Visibility == Visibility.Hidden)
+                        if (ucCompleted.Visibility == Visibility.Hidden)
                         {
-                            ucReminder.Visibility = System.Windows.Visibility.Visible;
+                            ucCompleted.Visibility = System.Windows.Visibility.Visible;
                         }
                         // Stop the periodic ticks once the popup has been dismissed.
                         WorkTimer.Change(Timeout.Infinite, Timeout.Infinite);

@@ -30,13 +30,11 @@ namespace SytaRa
             // Benefit4 stays visible.
             try
             {
-                System.Globalization.CultureInfo currCulture = System.Threading.Thread.CurrentThread.CurrentCulture;
                 // A lower-cased IETF tag such as "tr-tr" starts with "tr", so Benefit4 is hidden
                 // for every Turkish culture.
-                String ct = System.Globalization.CultureInfo.CurrentCulture.IetfLanguageTag.ToLower();
+                String languageTag = System.Globalization.CultureInfo.CurrentCulture.IetfLanguageTag.ToLower();
 
-                ct = ct.ToLower();
-                if (ct.StartsWith("tr"))
+                if (languageTag.StartsWith("tr"))
                 {
                     Benefit4.Visibility = System.Windows.Visibility.Collapsed;
                 }
@@ -75,9 +73,8 @@ namespace SytaRa
 
 
 
-            string DateTimeString = "";
             string unReminderUI = "";
-            DateTimeString = System.DateTime.Now.ToString("yyyy-MM-dd", new CultureInfo("en-US"));
+            string lastLaunchDate = DateTime.Now.ToString("yyyy-MM-dd", new CultureInfo("en-US"));
 
             // IsChecked is a bool?; only an explicit false takes this branch, and an indeterminate
             // null falls to the else branch.
@@ -90,7 +87,7 @@ namespace SytaRa
                 {
                     //set values in registry
                     Registry.SetValue(@"HKEY_LOCAL_MACHINE\Software\Wow6432Node\PELRAVEL Remind Manager", "Remind7DaysLater", "False", RegistryValueKind.String);
-                    Registry.SetValue(@"HKEY_LOCAL_MACHINE\Software\Wow6432Node\PELRAVEL Remind Manager", "LastLaunchDate", DateTimeString, RegistryValueKind.String);
+                    Registry.SetValue(@"HKEY_LOCAL_MACHINE\Software\Wow6432Node\PELRAVEL Remind Manager", "LastLaunchDate", lastLaunchDate, RegistryValueKind.String);
                     Registry.SetValue(@"HKEY_LOCAL_MACHINE\Software\Wow6432Node\PELRAVEL Remind Manager", "FirstLaunch", "False", RegistryValueKind.String);
                     unReminderUI = (String)Registry.GetValue(@"HKEY_LOCAL_MACHINE\Software\Wow6432Node\PELRAVEL Remind Manager", "unReminderUI", "");
                 }
@@ -98,7 +95,7 @@ namespace SytaRa
                 {
                     //set values in registry
                     Registry.SetValue(@"HKEY_LOCAL_MACHINE\Software\PELRAVEL Remind Manager", "Remind7DaysLater", "False", RegistryValueKind.String);
-                    Registry.SetValue(@"HKEY_LOCAL_MACHINE\Software\PELRAVEL Remind Manager", "LastLaunchDate", DateTimeString, RegistryValueKind.String);
+                    Registry.SetValue(@"HKEY_LOCAL_MACHINE\Software\PELRAVEL Remind Manager", "LastLaunchDate", lastLaunchDate, RegistryValueKind.String);
                     Registry.SetValue(@"HKEY_LOCAL_MACHINE\Software\PELRAVEL Remind Manager", "FirstLaunch", "False", RegistryValueKind.String);
                     unReminderUI = (String)Registry.GetValue(@"HKEY_LOCAL_MACHINE\Software\PELRAVEL Remind Manager", "unReminderUI", "");
                 }
@@ -106,9 +103,9 @@ namespace SytaRa
                 {
                     using (TaskService ts = new TaskService())
                     {
-                        Microsoft.Win32.TaskScheduler.Task Tasknew1 = ts.FindTask("MSISCMTsk", true);
+                        Microsoft.Win32.TaskScheduler.Task task = ts.FindTask("MSISCMTsk", true);
 
-                        if (Tasknew1 != null)
+                        if (task != null)
                         {
                             ts.RootFolder.DeleteTask("MSISCMTsk");
                         }
@@ -123,14 +120,14 @@ namespace SytaRa
                 {
                     //set values in registry
                     Registry.SetValue(@"HKEY_LOCAL_MACHINE\Software\Wow6432Node\PELRAVEL Remind Manager", "Remind7DaysLater", "True", RegistryValueKind.String);
-                    Registry.SetValue(@"HKEY_LOCAL_MACHINE\Software\Wow6432Node\PELRAVEL Remind Manager", "LastLaunchDate", DateTimeString, RegistryValueKind.String);
+                    Registry.SetValue(@"HKEY_LOCAL_MACHINE\Software\Wow6432Node\PELRAVEL Remind Manager", "LastLaunchDate", lastLaunchDate, RegistryValueKind.String);
                     Registry.SetValue(@"HKEY_LOCAL_MACHINE\Software\Wow6432Node\PELRAVEL Remind Manager", "FirstLaunch", "False", RegistryValueKind.String);
                 }
                 else
                 {
                     //set values in registry
                     Registry.SetValue(@"HKEY_LOCAL_MACHINE\Software\PELRAVEL Remind Manager", "Remind7DaysLater", "True", RegistryValueKind.String);
-                    Registry.SetValue(@"HKEY_LOCAL_MACHINE\Software\PELRAVEL Remind Manager", "LastLaunchDate", DateTimeString, RegistryValueKind.String);
+                    Registry.SetValue(@"HKEY_LOCAL_MACHINE\Software\PELRAVEL Remind Manager", "LastLaunchDate", lastLaunchDate, RegistryValueKind.String);
                     Registry.SetValue(@"HKEY_LOCAL_MACHINE\Software\PELRAVEL Remind Manager", "FirstLaunch", "False", RegistryValueKind.String);
                 }
             }

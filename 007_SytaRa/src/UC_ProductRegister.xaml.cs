@@ -101,14 +101,12 @@ namespace SytaRa
         }
         private void btn_popup_send_Click(object sender, RoutedEventArgs e)
         {
-            List<string> oldItems = new List<string>();
-            oldItems = combobox_store_name.Items.Cast<object>().Select(item => item.ToString()).ToList();
+            List<string> oldItems = combobox_store_name.Items.Cast<object>().Select(item => item.ToString()).ToList();
             oldItems.Add(txt_popup_store_name.Text);
             combobox_store_name.ItemsSource = oldItems;
             combobox_store_name.Items.Refresh();
 
-            int i = 0;
-            i = combobox_store_name.Items.IndexOf(txt_popup_store_name.Text);
+            int i = combobox_store_name.Items.IndexOf(txt_popup_store_name.Text);
             combobox_store_name.SelectedItem = combobox_store_name.Items[i];
 
             grid_popup_bg.Visibility = Visibility.Hidden;
@@ -153,20 +151,16 @@ namespace SytaRa
             ListBox lb_sender = sender as ListBox;
             if (lb_sender.Name == "uc_product_register_month" || lb_sender.Name == "uc_product_register_year")
             {
-                string month = "";
-                string day = "";
-                string year = "";
-                month = uc_product_register_month.Items[uc_product_register_month.SelectedIndex].ToString();
+                string month = uc_product_register_month.Items[uc_product_register_month.SelectedIndex].ToString();
                 month = DateTime.ParseExact(month, "MMMM", new CultureInfo("en-US")).Month.ToString();
-                day = uc_product_register_day.Items[uc_product_register_day.SelectedIndex].ToString();
-                year = uc_product_register_year.Items[uc_product_register_year.SelectedIndex].ToString();
+                string day = uc_product_register_day.Items[uc_product_register_day.SelectedIndex].ToString();
+                string year = uc_product_register_year.Items[uc_product_register_year.SelectedIndex].ToString();
                 DateTime date = Convert.ToDateTime(year + "-" + month + "-1", new CultureInfo("en-US"));
 
                 //********依據年月判斷該月天數*********
                 days = Enumerable.Range(1, DateTime.DaysInMonth(date.Year, date.Month)).ToArray();
                 uc_product_register_day.ItemsSource = days;
-                int i = 0;
-                i = uc_product_register_day.Items.IndexOf(Convert.ToInt32(day));
+                int i = uc_product_register_day.Items.IndexOf(Convert.ToInt32(day));
                 if (i < 0)
                     i = uc_product_register_day.Items.Count - 1;
                 uc_product_register_day.SelectedItem = uc_product_register_day.Items[i];
@@ -174,16 +168,12 @@ namespace SytaRa
             }
             if (uc_product_register_month.SelectedIndex >= 0 && uc_product_register_day.SelectedIndex >= 0 && uc_product_register_year.SelectedIndex >= 0)
             {
-                string month = "";
-                string day = "";
-                string year = "";
-                string PchDate = "";
-                month = uc_product_register_month.Items[uc_product_register_month.SelectedIndex].ToString();
+                string month = uc_product_register_month.Items[uc_product_register_month.SelectedIndex].ToString();
                 month = DateTime.ParseExact(month, "MMMM", new CultureInfo("en-US")).Month.ToString();
-                day = uc_product_register_day.Items[uc_product_register_day.SelectedIndex].ToString();
-                year = uc_product_register_year.Items[uc_product_register_year.SelectedIndex].ToString();
-                PchDate = year + "-" + month + "-" + day;
-                time_picker1.Content = PchDate;
+                string day = uc_product_register_day.Items[uc_product_register_day.SelectedIndex].ToString();
+                string year = uc_product_register_year.Items[uc_product_register_year.SelectedIndex].ToString();
+                string purchaseDate = year + "-" + month + "-" + day;
+                time_picker1.Content = purchaseDate;
             }
         }
         //*************產生時間選單的期、月、年******************
@@ -200,22 +190,18 @@ namespace SytaRa
                 var years = Enumerable.Range(DateTime.Now.Year - 9, 10);
 
                 uc_product_register_year.ItemsSource = years.ToArray();
-                int n = 0;
-                int i = 0;
-                int k = 0;
-
-                n = uc_product_register_month.Items.IndexOf(new CultureInfo("en-US").DateTimeFormat.GetMonthName(DateTime.Now.Month));
-                i = uc_product_register_day.Items.IndexOf(DateTime.Now.Day);
-                k = uc_product_register_year.Items.IndexOf(DateTime.Now.Year);
+                int monthIndex = uc_product_register_month.Items.IndexOf(new CultureInfo("en-US").DateTimeFormat.GetMonthName(DateTime.Now.Month));
+                int dayIndex = uc_product_register_day.Items.IndexOf(DateTime.Now.Day);
+                int yearIndex = uc_product_register_year.Items.IndexOf(DateTime.Now.Year);
 
 
-                uc_product_register_month.SelectedItem = uc_product_register_month.Items[n];
-                uc_product_register_day.SelectedItem = uc_product_register_day.Items[i];
-                uc_product_register_year.SelectedItem = uc_product_register_year.Items[k];
+                uc_product_register_month.SelectedItem = uc_product_register_month.Items[monthIndex];
+                uc_product_register_day.SelectedItem = uc_product_register_day.Items[dayIndex];
+                uc_product_register_year.SelectedItem = uc_product_register_year.Items[yearIndex];
 
-                uc_product_register_month.ScrollIntoView(uc_product_register_month.Items[n]);
-                uc_product_register_day.ScrollIntoView(uc_product_register_day.Items[i]);
-                uc_product_register_year.ScrollIntoView(uc_product_register_year.Items[k]);
+                uc_product_register_month.ScrollIntoView(uc_product_register_month.Items[monthIndex]);
+                uc_product_register_day.ScrollIntoView(uc_product_register_day.Items[dayIndex]);
+                uc_product_register_year.ScrollIntoView(uc_product_register_year.Items[yearIndex]);
             }
             catch
             {
@@ -252,22 +238,19 @@ namespace SytaRa
                     uc_product_register_month.ItemsSource = MonthNames;
                     days = Enumerable.Range(1, DateTime.DaysInMonth(DateTime.Now.Year, DateTime.Now.Month)).ToArray();
                     uc_product_register_day.ItemsSource = days;
-                    var y = Enumerable.Range(DateTime.Now.Year - 9, 10);
-                    uc_product_register_year.ItemsSource = y.ToArray();
-                    int n = 0;
-                    int i = 0;
-                    int k = 0;
-                    n = uc_product_register_month.Items.IndexOf(new CultureInfo("en-US").DateTimeFormat.GetMonthName(DateTime.Now.Month));    //由于CultureInfo在问当前系统位置别时会有中文及英文两种问法，故用new CultureInfo("en-US")方式指定为："en-US"
-                    i = uc_product_register_day.Items.IndexOf(DateTime.Now.Day);
-                    k = uc_product_register_year.Items.IndexOf(DateTime.Now.Year);
+                    var years = Enumerable.Range(DateTime.Now.Year - 9, 10);
+                    uc_product_register_year.ItemsSource = years.ToArray();
+                    int monthIndex = uc_product_register_month.Items.IndexOf(new CultureInfo("en-US").DateTimeFormat.GetMonthName(DateTime.Now.Month));    //由于CultureInfo在问当前系统位置别时会有中文及英文两种问法，故用new CultureInfo("en-US")方式指定为："en-US"
+                    int dayIndex = uc_product_register_day.Items.IndexOf(DateTime.Now.Day);
+                    int yearIndex = uc_product_register_year.Items.IndexOf(DateTime.Now.Year);
 
-                    uc_product_register_month.SelectedItem = uc_product_register_month.Items[n];
-                    uc_product_register_day.SelectedItem = uc_product_register_day.Items[i];
-                    uc_product_register_year.SelectedItem = uc_product_register_year.Items[k];
+                    uc_product_register_month.SelectedItem = uc_product_register_month.Items[monthIndex];
+                    uc_product_register_day.SelectedItem = uc_product_register_day.Items[dayIndex];
+                    uc_product_register_year.SelectedItem = uc_product_register_year.Items[yearIndex];
 
-                    uc_product_register_month.ScrollIntoView(uc_product_register_month.Items[n]);
-                    uc_product_register_day.ScrollIntoView(uc_product_register_day.Items[i]);
-                    uc_product_register_year.ScrollIntoView(uc_product_register_year.Items[k]);
+                    uc_product_register_month.ScrollIntoView(uc_product_register_month.Items[monthIndex]);
+                    uc_product_register_day.ScrollIntoView(uc_product_register_day.Items[dayIndex]);
+                    uc_product_register_year.ScrollIntoView(uc_product_register_year.Items[yearIndex]);
 
                     time_picker1.Content = DateTime.Now.ToString("yyyy-MM-dd", new CultureInfo("en-US"));
                 }
@@ -356,8 +339,7 @@ namespace SytaRa
         private void LoadStoresList()
         {
             client_Load_Store = new WebClient();
-            NetworkCredential myNetworkCredential;
-            myNetworkCredential = new NetworkCredential("YOUR_USERNAME", "YOUR_PASSWORD");
+            NetworkCredential myNetworkCredential = new NetworkCredential("YOUR_USERNAME", "YOUR_PASSWORD");
             client_Load_Store.Credentials = myNetworkCredential;
             client_Load_Store.Headers.Add("Content-Type", "application/x-www-form-urlencoded");
             client_Load_Store.Encoding = Encoding.UTF8;
@@ -401,17 +383,17 @@ namespace SytaRa
                     client_Load_Store.Dispose();
                     return;
                 }
-                int rootObject1iii = JToken.Parse(responseFromServer).Value<JArray>("data").Count;
-                returnStores.Name = new string[(rootObject1iii)];
+                int storeCount = JToken.Parse(responseFromServer).Value<JArray>("data").Count;
+                returnStores.Name = new string[(storeCount)];
                 int i = 0;
                 foreach (JToken result in jsonResponse["data"])
                 {
                     returnStores.Name[i] = result.Value<string>("name");
                     i = i + 1;
                 }
-                UserControl uc_productretister = Window.GetWindow(this).FindName("uc_mainwindow_product_register") as UserControl;
-                ComboBox cb_productretister = uc_productretister.FindName("combobox_store_name") as ComboBox;
-                cb_productretister.ItemsSource = returnStores.Name;
+                UserControl uc_productregister = Window.GetWindow(this).FindName("uc_mainwindow_product_register") as UserControl;
+                ComboBox cb_productregister = uc_productregister.FindName("combobox_store_name") as ComboBox;
+                cb_productregister.ItemsSource = returnStores.Name;
                 client_Load_Store.Dispose();
             }
         }
@@ -419,8 +401,7 @@ namespace SytaRa
         private void LoadCountriesList()
         {
             client_LoadCountries = new WebClient();
-            NetworkCredential myNetworkCredential;
-            myNetworkCredential = new NetworkCredential("YOUR_USERNAME", "YOUR_PASSWORD");
+            NetworkCredential myNetworkCredential = new NetworkCredential("YOUR_USERNAME", "YOUR_PASSWORD");
             client_LoadCountries.Credentials = myNetworkCredential;
             client_LoadCountries.Headers.Add("Content-Type", "application/x-www-form-urlencoded");
             client_LoadCountries.Encoding = Encoding.UTF8;
@@ -464,7 +445,6 @@ namespace SytaRa
                     client_LoadCountries.Dispose();
                     return;
                 }
-                int rootObject1iii = JToken.Parse(responseFromServer).Value<JArray>("data").Count;
                     foreach (JToken result in jsonResponse["data"])
                     {
                         if (Culture.Length > 1 && Culture[1] == result.Value<string>("code").ToLower())
@@ -482,12 +462,12 @@ namespace SytaRa
         {
             try
             {
-                var mgmtClass = new ManagementObjectSearcher(@"root\CIMV2", "SELECT * FROM Win32_ComputerSystemProduct");
-                foreach (ManagementObject mgmt in mgmtClass.Get())
+                var searcher = new ManagementObjectSearcher(@"root\CIMV2", "SELECT * FROM Win32_ComputerSystemProduct");
+                foreach (ManagementObject mgmt in searcher.Get())
                 {
                     barcode = mgmt["IdentifyingNumber"].ToString();
                 }
-                mgmtClass.Dispose();
+                searcher.Dispose();
             }
             catch (ManagementException)
             {
@@ -499,10 +479,10 @@ namespace SytaRa
         {
             try
             {
-                var mgmtStr_MarketingName = new ManagementObjectSearcher(@"root\CIMV2", "SELECT * FROM Win32_ComputerSystemProduct");
-                foreach (ManagementObject mgmt2 in mgmtStr_MarketingName.Get())
+                var searcher = new ManagementObjectSearcher(@"root\CIMV2", "SELECT * FROM Win32_ComputerSystemProduct");
+                foreach (ManagementObject mgmt in searcher.Get())
                 {
-                    str_MarketingName = Convert.ToString(mgmt2["Name"]);
+                    str_MarketingName = Convert.ToString(mgmt["Name"]);
                     break;
                 }
 
@@ -515,15 +495,15 @@ namespace SytaRa
         //***************取得MAC位置********************
         private String GetMACAddress()
         {
-            NetworkInterface[] nice = NetworkInterface.GetAllNetworkInterfaces();
+            NetworkInterface[] interfaces = NetworkInterface.GetAllNetworkInterfaces();
 
             List<String> liAllMAC = new List<string>();
 
-            foreach (NetworkInterface adaper in nice)
+            foreach (NetworkInterface adapter in interfaces)
             {
-                if (adaper.NetworkInterfaceType == NetworkInterfaceType.Ethernet)
+                if (adapter.NetworkInterfaceType == NetworkInterfaceType.Ethernet)
                 {
-                    liAllMAC.Add(adaper.GetPhysicalAddress().ToString());
+                    liAllMAC.Add(adapter.GetPhysicalAddress().ToString());
                     if (liAllMAC.Count > 0)
                     {
 
@@ -573,8 +553,7 @@ namespace SytaRa
         private void SendProductRegister()
         {
             client_Send = new WebClient();
-            NetworkCredential myNetworkCredential;
-            myNetworkCredential = new NetworkCredential("YOUR_USERNAME", "YOUR_PASSWORD");
+            NetworkCredential myNetworkCredential = new NetworkCredential("YOUR_USERNAME", "YOUR_PASSWORD");
             client_Send.Credentials = myNetworkCredential;
             client_Send.Headers.Add("Content-Type", "application/x-www-form-urlencoded");
             client_Send.Encoding = Encoding.UTF8;
@@ -647,19 +626,19 @@ namespace SytaRa
 
                     if (fail_message == "product registerion error (3)")   // The product has registered.
                     {
-                        string SyncSettingsDefaultValue = DateTime.Now.ToString("yyyy-MM-dd", new CultureInfo("en-US"));
+                        string lastLaunchDate = DateTime.Now.ToString("yyyy-MM-dd", new CultureInfo("en-US"));
                         string unReminderUIValue = "";
 
                         if (IntPtr.Size == 8)
                         {
                             Registry.SetValue(@"HKEY_LOCAL_MACHINE\Software\Wow6432Node\PELRAVEL Remind Manager", "Remind7DaysLater", "False", RegistryValueKind.String);
-                            Registry.SetValue(@"HKEY_LOCAL_MACHINE\Software\Wow6432Node\PELRAVEL Remind Manager", "LastLaunchDate", SyncSettingsDefaultValue, RegistryValueKind.String);
+                            Registry.SetValue(@"HKEY_LOCAL_MACHINE\Software\Wow6432Node\PELRAVEL Remind Manager", "LastLaunchDate", lastLaunchDate, RegistryValueKind.String);
                             unReminderUIValue = (string)Registry.GetValue(@"HKEY_LOCAL_MACHINE\Software\Wow6432Node\PELRAVEL Remind Manager", "unReminderUI", "");
                         }
                         else
                         {
                             Registry.SetValue(@"HKEY_LOCAL_MACHINE\Software\PELRAVEL Remind Manager", "Remind7DaysLater", "False", RegistryValueKind.String);
-                            Registry.SetValue(@"HKEY_LOCAL_MACHINE\Software\PELRAVEL Remind Manager", "LastLaunchDate", SyncSettingsDefaultValue, RegistryValueKind.String);
+                            Registry.SetValue(@"HKEY_LOCAL_MACHINE\Software\PELRAVEL Remind Manager", "LastLaunchDate", lastLaunchDate, RegistryValueKind.String);
                             unReminderUIValue = (string)Registry.GetValue(@"HKEY_LOCAL_MACHINE\Software\PELRAVEL Remind Manager", "unReminderUI", "");
                         }
 
@@ -683,10 +662,9 @@ namespace SytaRa
                     return;
                 }
 
-                var rootObject2 = JToken.Parse(responseFromServer);
-                if (rootObject2.Value<JObject>("data") != null)
+                var responseToken = JToken.Parse(responseFromServer);
+                if (responseToken.Value<JObject>("data") != null)
                 {
-                    var result_data = rootObject2.Value<JObject>("data");
                     Properties.Settings.Default.product_sn = jsonResponse["data"].Value<string>("product_sn");
                     Properties.Settings.Default.Save();
                 }

@@ -33,11 +33,10 @@ namespace SytaRa
         /// </summary>
         private void btn_register_completed_close_Click(object sender, System.Windows.RoutedEventArgs e)
         {
-            string DateTimeString = "";
             string unReminderUI = "";
             // The fixed en-US culture keeps a Gregorian year-month-day string with ASCII digits
             // whatever the user's locale.
-            DateTimeString = DateTime.Now.ToString("yyyy-MM-dd", new CultureInfo("en-US"));
+            string lastLaunchDate = DateTime.Now.ToString("yyyy-MM-dd", new CultureInfo("en-US"));
 
             // IntPtr.Size is 8 only in a 64-bit process. On 64-bit Windows a 32-bit process
             // writing HKLM\Software is redirected to Wow6432Node, so both branches reach the same
@@ -46,7 +45,7 @@ namespace SytaRa
             {
                 //set values in registry
                 Registry.SetValue(@"HKEY_LOCAL_MACHINE\Software\Wow6432Node\PELRAVEL Remind Manager", "Remind7DaysLater", "False", RegistryValueKind.String);
-                Registry.SetValue(@"HKEY_LOCAL_MACHINE\Software\Wow6432Node\PELRAVEL Remind Manager", "LastLaunchDate", DateTimeString, RegistryValueKind.String);
+                Registry.SetValue(@"HKEY_LOCAL_MACHINE\Software\Wow6432Node\PELRAVEL Remind Manager", "LastLaunchDate", lastLaunchDate, RegistryValueKind.String);
                 Registry.SetValue(@"HKEY_LOCAL_MACHINE\Software\Wow6432Node\PELRAVEL Remind Manager", "FirstLaunch", "False", RegistryValueKind.String);
                 // GetValue gives "" when the value is absent; the key exists by now because
                 // SetValue just created it. A non-string value kind makes the cast throw.
@@ -56,7 +55,7 @@ namespace SytaRa
             {
                 //set values in registry
                 Registry.SetValue(@"HKEY_LOCAL_MACHINE\Software\PELRAVEL Remind Manager", "Remind7DaysLater", "False", RegistryValueKind.String);
-                Registry.SetValue(@"HKEY_LOCAL_MACHINE\Software\PELRAVEL Remind Manager", "LastLaunchDate", DateTimeString, RegistryValueKind.String);
+                Registry.SetValue(@"HKEY_LOCAL_MACHINE\Software\PELRAVEL Remind Manager", "LastLaunchDate", lastLaunchDate, RegistryValueKind.String);
                 Registry.SetValue(@"HKEY_LOCAL_MACHINE\Software\PELRAVEL Remind Manager", "FirstLaunch", "False", RegistryValueKind.String);
                 unReminderUI = (String)Registry.GetValue(@"HKEY_LOCAL_MACHINE\Software\PELRAVEL Remind Manager", "unReminderUI", "");
             }
@@ -66,11 +65,11 @@ namespace SytaRa
             {
                 using (TaskService ts = new TaskService())
                 {
-                    Microsoft.Win32.TaskScheduler.Task Tasknew1 = ts.FindTask("MSISCMTsk", true);
+                    Microsoft.Win32.TaskScheduler.Task task = ts.FindTask("MSISCMTsk", true);
 
                     // FindTask returns null when the task is absent, so DeleteTask is called only
                     // for a task that exists.
-                    if (Tasknew1 != null)
+                    if (task != null)
                     {
                         ts.RootFolder.DeleteTask("MSISCMTsk");
                     }
@@ -92,15 +91,14 @@ namespace SytaRa
         /// </summary>
         private void btn_register_complete_not_fill_questionnaire_Click(object sender, System.Windows.RoutedEventArgs e)
         {
-            string DateTimeString = "";
             string unReminderUI = "";
-            DateTimeString = System.DateTime.Now.ToString("yyyy-MM-dd", new CultureInfo("en-US"));
+            string lastLaunchDate = DateTime.Now.ToString("yyyy-MM-dd", new CultureInfo("en-US"));
 
             if (IntPtr.Size == 8) // 64-bit
             {
                 //set values in registry
                 Registry.SetValue(@"HKEY_LOCAL_MACHINE\Software\Wow6432Node\PELRAVEL Remind Manager", "Remind7DaysLater", "False", RegistryValueKind.String);
-                Registry.SetValue(@"HKEY_LOCAL_MACHINE\Software\Wow6432Node\PELRAVEL Remind Manager", "LastLaunchDate", DateTimeString, RegistryValueKind.String);
+                Registry.SetValue(@"HKEY_LOCAL_MACHINE\Software\Wow6432Node\PELRAVEL Remind Manager", "LastLaunchDate", lastLaunchDate, RegistryValueKind.String);
                 Registry.SetValue(@"HKEY_LOCAL_MACHINE\Software\Wow6432Node\PELRAVEL Remind Manager", "FirstLaunch", "False", RegistryValueKind.String);
                 unReminderUI = (String)Registry.GetValue(@"HKEY_LOCAL_MACHINE\Software\Wow6432Node\PELRAVEL Remind Manager", "unReminderUI", "");
             }
@@ -108,7 +106,7 @@ namespace SytaRa
             {
                 //set values in registry
                 Registry.SetValue(@"HKEY_LOCAL_MACHINE\Software\PELRAVEL Remind Manager", "Remind7DaysLater", "False", RegistryValueKind.String);
-                Registry.SetValue(@"HKEY_LOCAL_MACHINE\Software\PELRAVEL Remind Manager", "LastLaunchDate", DateTimeString, RegistryValueKind.String);
+                Registry.SetValue(@"HKEY_LOCAL_MACHINE\Software\PELRAVEL Remind Manager", "LastLaunchDate", lastLaunchDate, RegistryValueKind.String);
                 Registry.SetValue(@"HKEY_LOCAL_MACHINE\Software\PELRAVEL Remind Manager", "FirstLaunch", "False", RegistryValueKind.String);
                 unReminderUI = (String)Registry.GetValue(@"HKEY_LOCAL_MACHINE\Software\PELRAVEL Remind Manager", "unReminderUI", "");
             }
@@ -116,9 +114,9 @@ namespace SytaRa
             {
                 using (TaskService ts = new TaskService())
                 {
-                    Microsoft.Win32.TaskScheduler.Task Tasknew1 = ts.FindTask("MSISCMTsk", true);
+                    Microsoft.Win32.TaskScheduler.Task task = ts.FindTask("MSISCMTsk", true);
 
-                    if (Tasknew1 != null)
+                    if (task != null)
                     {
                         ts.RootFolder.DeleteTask("MSISCMTsk");
                     }
