@@ -190,8 +190,7 @@ namespace GalleLix
                                 }
                                 else //計算次數，超過3次則不更新
                                 {
-                                    int ErrorCount = 0;
-                                    ErrorCount = Convert.ToInt32(Microsoft.Win32.Registry.GetValue(sSubKeyName, Constants.__REG_KEYNAME_LIVE_UPDATE_TRUECOLOR_UPDATE_ERRORCOUNT__, 0).ToString());
+                                    int ErrorCount = Convert.ToInt32(Microsoft.Win32.Registry.GetValue(sSubKeyName, Constants.__REG_KEYNAME_LIVE_UPDATE_TRUECOLOR_UPDATE_ERRORCOUNT__, 0).ToString());
                                     ErrorCount += 1;
                                     Helpers.Log("Not find True Color bin file in local , error count is : " + ErrorCount.ToString());
                                     if (ErrorCount > 2)
@@ -237,7 +236,7 @@ namespace GalleLix
                 }
                 else
                 {
-                    this.progessbar_item.Value = 20;
+                    this.progressbar_item.Value = 20;
                     uiElementExtension.Refresh(this);
                     using (System.Net.WebClient client = new System.Net.WebClient())
                     {
@@ -305,7 +304,7 @@ namespace GalleLix
             {
                 General.Helpers.Log("Download completed.");
                 m_pelravelLiveUpdate.CurrentStatus = General.Driver.ProcessStatus.StatusDownloadFinish;
-                this.progessbar_item.Value = 60;
+                this.progressbar_item.Value = 60;
                 uiElementExtension.Refresh(this);
 
                 ProcessAfterDownloadCompleted();
@@ -329,7 +328,7 @@ namespace GalleLix
                 try
                 {
                     General.FileProcess.Unzip(m_pelravelLiveUpdate, m_sFullPathOfTempFolder_Root);
-                    this.progessbar_item.Value = 80;
+                    this.progressbar_item.Value = 80;
                     uiElementExtension.Refresh(this);
 
                     // Copy current version of PELRAVEL HelpDesk to %TEMP%\tool name folder
@@ -439,8 +438,8 @@ namespace GalleLix
             double scale_w = ScreensWidth_raw / ScreensWidth_app;
             double scale_h = ScreensHeight_raw / ScreensHeight_app;
 
-            this.Width = 658 * ((double)ScreensWidth_raw / 1920) / scale_w;
-            this.Height = 353 * ((double)ScreensHeight_raw / 1080) / scale_h;
+            this.Width = 658 * (ScreensWidth_raw / 1920) / scale_w;
+            this.Height = 353 * (ScreensHeight_raw / 1080) / scale_h;
         }
 #endregion
     }

@@ -20,11 +20,11 @@ namespace GalleLix
     /// </summary>
     public partial class Window_TrueColorRMA : Window
     {
-        HttpDownloadFile fileDownLoad = new HttpDownloadFile();
+        HttpDownloadFile fileDownload = new HttpDownloadFile();
         public bool bool_NeedRestart = false;
         string targetPath = Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData) + "\\Portrait Displays\\TrueColor\\";
         string str_Http = "http://download.vendor.example/software/nb/";
-        string DownLoad_FilePath = "";
+        string Download_FilePath = "";
         string cmdFilePath_list_vol = Path.Combine(Path.GetTempPath(), "cmd_list_vol.txt");
         string cmdFilePath_assign = Path.Combine(Path.GetTempPath(), "cmd_assign.txt");
         string cmdFilePath_remove = Path.Combine(Path.GetTempPath(), "cmd_remove.txt");
@@ -41,18 +41,18 @@ namespace GalleLix
                 this.Top = this.Left = this.Width = this.Height = 0;
                 this.Hide();
                 Helpers.Log("Not RMA start.");
-                DownLoad_FilePath = str_Http + "BACKUP/OLDBACKUP/" + ProductSerialNumber + ".bin";
-                if (CheckToFile(DownLoad_FilePath))
+                Download_FilePath = str_Http + "BACKUP/OLDBACKUP/" + ProductSerialNumber + ".bin";
+                if (CheckToFile(Download_FilePath))
                 {
-                    DownLoadFile();
+                    DownloadFile();
                     this.Close();
                     return;
                 }
 
-                DownLoad_FilePath = str_Http + "TAIPEI/" + GetModelName() + "/" + ProductSerialNumber + ".bin";
-                if (CheckToFile(DownLoad_FilePath))
+                Download_FilePath = str_Http + "TAIPEI/" + GetModelName() + "/" + ProductSerialNumber + ".bin";
+                if (CheckToFile(Download_FilePath))
                 {
-                    DownLoadFile();
+                    DownloadFile();
                     this.Close();
                 }
             }
@@ -72,16 +72,16 @@ namespace GalleLix
             if ((!string.IsNullOrEmpty(this.txt_input.Text)) && (!string.IsNullOrWhiteSpace(this.txt_input.Text)))
             {
                 bool_NeedRestart = this.txt_input.IsEnabled = this.btn_Update.IsEnabled = false;
-                DownLoad_FilePath = str_Http + "IQA/pass/" + this.txt_input.Text + ".bin";
-                if (CheckToFile(DownLoad_FilePath))
+                Download_FilePath = str_Http + "IQA/pass/" + this.txt_input.Text + ".bin";
+                if (CheckToFile(Download_FilePath))
                 {
-                    DownLoadFile();
+                    DownloadFile();
                 }
 
-                DownLoad_FilePath = str_Http + "IQA/TUNE/" + this.txt_input.Text + ".bin";
-                if (CheckToFile(DownLoad_FilePath))
+                Download_FilePath = str_Http + "IQA/TUNE/" + this.txt_input.Text + ".bin";
+                if (CheckToFile(Download_FilePath))
                 {
-                    DownLoadFile();
+                    DownloadFile();
                 }
 
                 if(bool_NeedRestart) { MessageBox.Show(@"Find " + this.txt_input.Text + ".bin, update finish !"); }
@@ -90,17 +90,16 @@ namespace GalleLix
             }
         }
 
-        private void DownLoadFile()
+        private void DownloadFile()
         {
             try
             {
                 string StartUpPath = System.Windows.Forms.Application.StartupPath + "\\";
-                if (fileDownLoad.DownloadToFile(DownLoad_FilePath, StartUpPath + "native.bin"))
+                if (fileDownload.DownloadToFile(Download_FilePath, StartUpPath + "native.bin"))
                 {
                     if ((File.Exists(StartUpPath + "ValidateBin.exe")) && (File.Exists(StartUpPath + "native.bin")))
                     {
-                        string result = "";
-                        result = CommandOutput("\""+ StartUpPath + "ValidateBin.exe\" \"" + StartUpPath + "native.bin\"");
+                        string result = CommandOutput("\""+ StartUpPath + "ValidateBin.exe\" \"" + StartUpPath + "native.bin\"");
 
                         if (result.Contains("The file is valid."))
                         {
@@ -113,7 +112,7 @@ namespace GalleLix
 
                             if (IS_RMA)
                             {
-                                GerAssignletterDirectory();
+                                GetAssignletterDirectory();
 
                                 File.WriteAllText(cmdFilePath_list_vol, @"list vol", Encoding.ASCII);
                                 int_bios_rvy = RunCommand(@"diskpart /s """ + cmdFilePath_list_vol + @""" | find ""BIOS_RVY""", true);
@@ -212,11 +211,11 @@ namespace GalleLix
             double WindowsWidth = System.Windows.SystemParameters.PrimaryScreenWidth;
             double WindowsHeight = System.Windows.SystemParameters.PrimaryScreenHeight;
 
-            double a = RealWidth / WindowsWidth;
-            double b = RealHeight / WindowsHeight;
+            double scale_w = RealWidth / WindowsWidth;
+            double scale_h = RealHeight / WindowsHeight;
 
-            this.Width = (300.0 * (RealWidth / 1920.0)) / a;
-            this.Height = (200.0 * (RealHeight / 1080.0)) / b;
+            this.Width = (300.0 * (RealWidth / 1920.0)) / scale_w;
+            this.Height = (200.0 * (RealHeight / 1080.0)) / scale_h;
         }
 
         private string GetModelName()
@@ -224,11 +223,9 @@ namespace GalleLix
             string name = "";
             try
             {
-                ManagementObject mo;
                 ManagementObjectSearcher searcher = new ManagementObjectSearcher("root\\CIMV2", "SELECT * FROM Win32_BIOS");
-                foreach (var mbo in searcher.Get())
+                foreach (ManagementObject mo in searcher.Get())
                 {
-                    mo = (ManagementObject)mbo;
                     name = Convert.ToString(mo["Caption"]);
                 }
                 name = name.Substring(1, 4);
@@ -285,8 +282,8 @@ namespace GalleLix
             {
                 using (StreamReader sr = proc.StandardOutput)
                 {
-                    string[] arry = sr.ReadToEnd().Split(new string[] { "\r\n" }, System.StringSplitOptions.RemoveEmptyEntries);
-                    foreach (string str in arry)
+                    string[] lines = sr.ReadToEnd().Split(new string[] { "\r\n" }, System.StringSplitOptions.RemoveEmptyEntries);
+                    foreach (string str in lines)
                     {
                         if ((str.IndexOf("BIOS_RVY") > 0) && (str.IndexOf(@"""BIOS_RVY""") < 0))
                         {
@@ -312,12 +309,12 @@ namespace GalleLix
             return int_BIOS_RVY;
         }
 
-        private void GerAssignletterDirectory()
+        private void GetAssignletterDirectory()
         {
             if (Directory.Exists(assignletter + ":\\"))
             {
                 assignletter = Convert.ToChar(Convert.ToChar(assignletter) + 1).ToString();
-                GerAssignletterDirectory();
+                GetAssignletterDirectory();
             }            
         }
 
@@ -327,16 +324,16 @@ namespace GalleLix
 
             string Hardware_ID = "";
 
-            using (ManagementObjectSearcher Driver = new ManagementObjectSearcher("Select * From Win32_PnPSignedDriver"))
+            using (ManagementObjectSearcher searcher = new ManagementObjectSearcher("Select * From Win32_PnPSignedDriver"))
             {
-                drivers = Driver.Get();
+                drivers = searcher.Get();
             }
 
-            foreach (var dr in drivers)
+            foreach (var device in drivers)
             {
-                if (((string)dr.GetPropertyValue("DeviceClass")) == "MONITOR")
+                if (((string)device.GetPropertyValue("DeviceClass")) == "MONITOR")
                 {
-                    Hardware_ID = dr.GetPropertyValue("HardWareID").ToString().Replace(@"MONITOR\", "");
+                    Hardware_ID = device.GetPropertyValue("HardWareID").ToString().Replace(@"MONITOR\", "");
                     break;
                 }
             }

@@ -6,8 +6,8 @@ namespace GalleLix
     {
         public static void Refresh(this System.Windows.UIElement uiElement)
         {
-            uiElement.Dispatcher.Invoke(System.Windows.Threading.DispatcherPriority.Loaded, NoDoDelegate);
+            uiElement.Dispatcher.Invoke(System.Windows.Threading.DispatcherPriority.Loaded, EmptyDelegate);
         }
-        private static Action NoDoDelegate = () => { };
+        private static Action EmptyDelegate = () => { };
     }
 }

@@ -533,7 +533,7 @@ namespace CalraNex
                 msgbox.ShowMessageBox("", Application.Current.Resources.MergedDictionaries[0]["Hotfix_RestartComputer"].ToString(), GalleLix.MainWindow.MessageType.OkAndLater, true);
                 msgbox.ShowDialog();
 
-                if (msgbox.messageType == GalleLix.MainWindow.MessageReturnType.Ok)
+                if (msgbox.messageReturnType == GalleLix.MainWindow.MessageReturnType.Ok)
                 {
                     Helpers.Log("Rebooting");
                     Process.Start(new ProcessStartInfo()

@@ -15,8 +15,8 @@ namespace GalleLix
     /// </summary>
     public partial class MessageBoxWindow
     {
-        private MainWindow.MessageReturnType MRT;
-        public MainWindow.MessageReturnType messageType { get { return MRT; } set { MRT = value; } }
+        private MainWindow.MessageReturnType m_messageReturnType;
+        public MainWindow.MessageReturnType messageReturnType { get { return m_messageReturnType; } set { m_messageReturnType = value; } }
 
         public MessageBoxWindow()
         {
@@ -46,13 +46,13 @@ namespace GalleLix
 
         void btn_Later_Click(Object sender, System.Windows.RoutedEventArgs e)
         {
-            MRT = MainWindow.MessageReturnType.Later;
+            m_messageReturnType = MainWindow.MessageReturnType.Later;
             this.Close();
         }
 
         void btnOnly_OK_Click(Object sender, System.Windows.RoutedEventArgs e)
         {
-            MRT = MainWindow.MessageReturnType.Ok;
+            m_messageReturnType = MainWindow.MessageReturnType.Ok;
             this.Close();
         }
 
@@ -93,8 +93,8 @@ namespace GalleLix
             double scale_w = ScreensWidth_raw / ScreensWidth_app;
             double scale_h = ScreensHeight_raw / ScreensHeight_app;
 
-            this.Width = 658 * ((double)ScreensWidth_raw / 1920) / scale_w;
-            this.Height = 353 * ((double)ScreensHeight_raw / 1080) / scale_h;
+            this.Width = 658 * (ScreensWidth_raw / 1920) / scale_w;
+            this.Height = 353 * (ScreensHeight_raw / 1080) / scale_h;
         }
     }
 }
