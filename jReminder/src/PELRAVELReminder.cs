@@ -601,9 +601,9 @@ namespace jReminder
                 }
                 catch (Exception)
                 {
-                    WorkTimer_RTB.Change(-1, -1);
+                    WorkTimer_RTB.Change(Timeout.Infinite, Timeout.Infinite);
                 }
-                WorkTimer_RTB.Change(-1, -1);
+                WorkTimer_RTB.Change(Timeout.Infinite, Timeout.Infinite);
             }, null, TimeSpan.FromMilliseconds(0), TimeSpan.FromMilliseconds(50000));
             #endregion
         }
@@ -1018,12 +1018,12 @@ namespace jReminder
                         {
                             StartStoryboard();
                         }));
-                        WorkTimer.Change(-1, -1);
+                        WorkTimer.Change(Timeout.Infinite, Timeout.Infinite);
                     }
                 }
                 catch (Exception)
                 {
-                    WorkTimer.Change(-1, -1);
+                    WorkTimer.Change(Timeout.Infinite, Timeout.Infinite);
                 }
             }, null, TimeSpan.FromMilliseconds(0), TimeSpan.FromMilliseconds(15000));
         }
@@ -1073,7 +1073,7 @@ namespace jReminder
                 StartStoryboard();
                 // A click shows the panel at once, so the polling timer is stopped to keep it from
                 // starting the slide a second time.
-                WorkTimer.Change(-1, -1);
+                WorkTimer.Change(Timeout.Infinite, Timeout.Infinite);
             }
         }
 
