@@ -123,7 +123,7 @@ namespace jReminder
                                             languageResourceDictionary.Source = new Uri("Languages/Resource_cs-CZ.xaml", UriKind.Relative);
                                             break;
                                         }
-                                    case "marginAnimation":  //Multilingual App Toolkit Editor	Danish/marginAnimation-DK
+                                    case "da":  //Multilingual App Toolkit Editor	Danish/da-DK
                                         {
                                             languageResourceDictionary.Source = new Uri("Languages/Resource_da-DK.xaml", UriKind.Relative);
                                             break;
